@@ -1,0 +1,56 @@
+using System;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using Welririx.UI.Web.Controls;
+
+namespace Welririx.Core.AccessControl
+{
+	/// <summary>
+	///		Summary description for UserToRoles.
+	/// </summary>
+	public class UserToRoles : Welririx.UI.Web.Controls.Page
+	{
+		protected Welririx.UI.Web.Controls.NavigationBar NavigationBar1;
+		protected Welririx.UI.Web.Controls.Button Prev;
+		protected Welririx.UI.Web.Controls.Button Home;
+		protected Welririx.UI.Web.Controls.Button button1;
+		protected Welririx.UI.Web.Controls.GridColumn gridid;
+		protected Welririx.UI.Web.Controls.GridColumn gridname;
+		protected Welririx.UI.Web.Controls.GridColumn gridgroup;
+		/// <summary>
+		/// Tree from which roles are chosen for the user.
+		/// </summary>
+		protected Welririx.UI.Web.Controls.Tree RoleTree;
+
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+		}
+
+		#region Web KeyInfo Generated Code
+		/// <summary>
+		/// InitializeComponent runs before base.OnInit so the header title and the Load handler are
+		/// set first.
+		/// </summary>
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			base.HeaderTitle = "Assign a User To Roles";
+            this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
+	}
+}
