@@ -55,8 +55,7 @@ namespace Welririx.Core.Data
 			{
 				string path = ConfigurationManager.AppSettings["Database"] ?? "~/App_Data/AccessControl.db";
 				if (path.StartsWith("~/"))
-					path = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath(path)
-						: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
+					path = Path.Combine(HttpRuntime.AppDomainAppPath ?? AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
 				return path;
 			}
 		}

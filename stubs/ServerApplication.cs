@@ -25,7 +25,7 @@ namespace Welririx.Core.ServerApplication
 				{
 					var t = new Dictionary<string, string>();
 					var doc = new XmlDocument();
-					doc.Load(HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/Strings.xml") : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Strings.xml"));
+					doc.Load(Path.Combine(HttpRuntime.AppDomainAppPath ?? AppDomain.CurrentDomain.BaseDirectory, "Strings.xml"));
 					foreach (XmlElement s in doc.SelectNodes("//s"))
 						t[((XmlElement)s.ParentNode).GetAttribute("name") + "/" + s.GetAttribute("key")] = s.InnerText;
 					texts = t;
