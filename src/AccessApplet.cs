@@ -1071,7 +1071,6 @@ namespace Welririx.Core.AccessControl
                 _Role.RoleKey=int.Parse(_TheNodeId);
                 _DeleteSubRole.Role=_Role;
                 IAccessRole _ParentRole=(IAccessRole)NewComponent("Welririx.Core.AccessControl.AccessRole",_user);			
-                _ParentRole.RoleKey=int.Parse(m_ParentKey);
                 _DeleteSubRole.RoleParent=_ParentRole;
                 //Loads the state of the Component Parameters
                 result = _DeleteSubRole.Load();

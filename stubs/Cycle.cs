@@ -165,12 +165,15 @@ namespace Welririx.UI.Web
 			else if (source is EditBox && parts[1] == "popup") handler = ((EditBox)source).PopupHandler;
 			else if (source != null) handler = source.Handler;
 
-			AppletHost.Run(applet, () =>
+			int messages = inst.Messages.Count;
+			Result outcome = AppletHost.Run(applet, () =>
 			{
 				ReadBoundControls(applet, page);
 				if (before != null) before();
 				return handler != null ? AppletHost.Invoke(applet, handler, args) : Result.Success;
 			});
+			if (source is Grid && parts[1] == "delete" && outcome.IsSuccess && inst.Messages.Count == messages)
+				((Grid)source).State.Removed.Add(parts[2]);
 			ReloadNodes(page);
 		}
 

@@ -62,6 +62,8 @@ namespace Welririx.UI.Web.Controls
 		internal bool Bound;
 		internal string SortId, KeyId;
 		internal List<string> Selected = new List<string>();
+		/// <summary>Rows whose delete went through; hidden until new data comes.</summary>
+		internal HashSet<string> Removed = new HashSet<string>();
 		readonly GridColumnCollection columns = new GridColumnCollection();
 
 		internal static GridState Of(AppletInstance inst, string key)
@@ -83,12 +85,12 @@ namespace Welririx.UI.Web.Controls
 
 		public GridState() { Bind = ""; SortAscending = true; CanEdit = true; CanAdd = true; }
 
-		public void ClearData() { Data = null; Bound = false; }
+		public void ClearData() { Data = null; Bound = false; Removed.Clear(); }
 		public void ClearColumns() { columns.Clear(); }
 		public void AddColumn(GridColumn column) { columns.Add(column); }
 		public void Sort(GridColumn column) { SortId = column.ID; }
 		public void SetKeyColumn(GridColumn column) { KeyId = column.ID; }
-		public void AddData(DataTable table) { Data = table; Bound = false; Selected.Clear(); }
+		public void AddData(DataTable table) { Data = table; Bound = false; Selected.Clear(); Removed.Clear(); }
 		public Result AddData(DataTablePager pager) { AddData(pager.Table); return Result.Success; }
 		public Result Refresh(bool reload) { Bound = true; Data = null; return Result.Success; }
 
@@ -116,6 +118,7 @@ namespace Welririx.UI.Web.Controls
 						rows.Add(new GridRow { Key = Convert.ToString(cells.Count > key ? cells[key].Value : null), Cells = cells });
 					}
 				}
+				rows.RemoveAll(r => Removed.Contains(r.Key));
 				return rows;
 			}
 		}

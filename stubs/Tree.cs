@@ -48,6 +48,7 @@ namespace Welririx.UI.Web.Controls
 		{
 			Nodes[RootId] = new TreeNodeWeb(RootId, RootId);
 			Expanded.Add(RootId);
+			ActionNodeId = RootId;
 			SelectedNodeIds = new List<string>();
 			CheckedNodeIds = new List<string>();
 			UncheckedNodeIds = new List<string>();

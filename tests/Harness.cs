@@ -44,7 +44,7 @@ namespace AccessControl.Tests
 
 		/// <summary>Runs SQL on the site's database (made from the schema on first use).</summary>
 		public void Sql(string sql) { host.Exec(sql); }
-		public object Scalar(string sql) { return host.Scalar(sql); }
+		public string Scalar(string sql) { return (string)host.Scalar(sql); }
 		public Browser Browser() { return new Browser(host); }
 	}
 
