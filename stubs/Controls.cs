@@ -376,16 +376,17 @@ namespace Welririx.UI.Web.Controls
 				foreach (var x in All<T>(c)) yield return x;
 		}
 
-		/// <summary>Puts the user controls swapped into containers back into the page.</summary>
+		/// <summary>Puts the user controls swapped into containers back into the page; each takes its container's id, which prefixes its controls' keys.</summary>
 		internal void LoadSwaps()
 		{
 			foreach (var swap in Instance.Swaps)
 			{
 				var container = Find(this, swap.Key);
-				if (container == null || container.Controls.Count > 0 && container.Controls[0].ID == swap.Key + "_uc" + swap.Value.GetHashCode()) continue;
+				string path = "~/" + swap.Value.Substring(swap.Value.LastIndexOf('/') + 1);
+				if (container == null || container.Controls.OfType<UserControl>().Any(u => u.AppRelativeVirtualPath == path)) continue;
 				container.Controls.Clear();
-				var uc = LoadControl(swap.Value.Substring(swap.Value.LastIndexOf('/') + 1).Insert(0, "~/"));
-				uc.ID = swap.Key + "_uc" + swap.Value.GetHashCode();
+				var uc = LoadControl(path);
+				uc.ID = swap.Key;
 				container.Controls.Add(uc);
 			}
 		}

@@ -139,27 +139,82 @@ namespace Welririx.MetaData
 
 namespace Welririx.Search
 {
+	using System.Data;
+	using System.Linq;
 	using Welririx.Core.Data;
 	using Welririx.UI.Web;
+	using Welririx.UI.Web.Controls;
 
-	/// <summary>A search view: the criteria and result grid of a user control, searched on the view's main component.</summary>
+	/// <summary>A search view: a user control shown in the page Search.aspx, whose bound edit boxes are the criteria
+	/// on the view's main component and whose grid lists the matches; Select hands that grid back to the caller.</summary>
 	public class SearchApplet : VisualApplet
 	{
+		const string View = "view";
+
 		public Result InitView(bool allowSelect, string url) { return InitView(allowSelect, false, url, null); }
 
 		public Result InitView(bool allowSelect, bool multiSelect, string url, DBOperativeCollection ops)
 		{
 			SaveStateValue("Search.Ops", ops);
-			return SetViewPage(PagePath + "/Search.aspx?view=" + HttpUtilityLite.Encode(url));
+			Instance.Title = "Search";
+			SwapView(View, url);
+			return SetViewPage(PagePath + "/Search.aspx");
 		}
 
-		public virtual Result PerformSearch() { return PerformSearch(null, true); }
-		public Result PerformSearch(DBOperativeCollection ops, bool add) { return Result.Success; }
-		public Result PerformSearchAddingWhereOps(DBOperativeCollection ops) { return PerformSearch(ops, true); }
-	}
+		public virtual Result PerformSearch() { return PerformSearch(GetStateValue("Search.Ops") as DBOperativeCollection, true); }
 
-	static class HttpUtilityLite
-	{
-		internal static string Encode(string s) { return System.Web.HttpUtility.UrlEncode(s); }
+		public Result PerformSearchAddingWhereOps(DBOperativeCollection ops) { return PerformSearch(ops, true); }
+
+		/// <summary>Lists in the view's grid the components matching the filled-in criteria boxes and the given criteria.</summary>
+		public Result PerformSearch(DBOperativeCollection ops, bool add)
+		{
+			BusObjPageCollection items;
+			GetMainBusObjPageCollection(out items);
+			var main = CompList.GetByID(items[0].ComponentId);
+			string entity = main.GetType().Name;
+			// the criteria boxes and the result grid as last shown
+			var view = Page != null && Page.Instance == Instance ? FindControl(View) : null;
+			if (view != null)
+			{
+				SaveStateValue("Search.Boxes", Welririx.UI.Web.Controls.Page.All<EditBox>(view).Where(c => !string.IsNullOrEmpty(c.Bind)).Select(c => new[] { c.Key, c.Bind }).ToList());
+				SaveStateValue("Search.Grid", Welririx.UI.Web.Controls.Page.All<Grid>(view).First().Key);
+			}
+			var criteria = new DBOperativeCollection();
+			if (add && ops != null) foreach (DBOperative op in ops) criteria.Add(op);
+			foreach (var box in (System.Collections.Generic.List<string[]>)GetStateValue("Search.Boxes"))
+			{
+				string value = GetControlValue(box[0]) as string;
+				if (!string.IsNullOrEmpty(value)) criteria.Add(new IDOperativeByCommonID("", entity + "." + box[1], value.Trim()));
+			}
+			var grid = (GridState)GetControlValue((string)GetStateValue("Search.Grid"));
+			var args = new System.Collections.Generic.List<object>();
+			var p = Provider.Get(null);
+			var rows = p.Query("SELECT * FROM " + IDOperativeByCommonID.Q(entity) + " WHERE " + criteria.ToSql(p, entity, args), args.ToArray());
+			var table = new DataTable();
+			var columns = grid.Columns.Cast<GridColumn>().ToList();
+			foreach (var c in columns) table.Columns.Add(c.ID);
+			foreach (DataRow row in rows.Rows)
+			{
+				var found = (Component)Activator.CreateInstance(main.GetType());
+				found.Fill(row);
+				table.Rows.Add(columns.Select(c => (object)Convert.ToString(AppletCycle.Read(found, c.Bind))).ToArray());
+			}
+			grid.AddData(table);
+			return Result.Success;
+		}
+
+		/// <summary>Select: closes the search, handing the result grid (its chosen rows) to the caller.</summary>
+		public Result DefaultSelectRule()
+		{
+			AppletHost.Close(this, new object[] { GetControlValue((string)GetStateValue("Search.Grid")) }, true);
+			return Result.Success;
+		}
+
+		/// <summary>Close: returns to the caller, or home, with nothing chosen.</summary>
+		public Result CloseSearch()
+		{
+			AppletHost.Close(this, new object[0], false);
+			return Result.Success;
+		}
 	}
 }

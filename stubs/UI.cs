@@ -169,7 +169,7 @@ namespace Welririx.UI.Web
 			var inst = new AppletInstance { TypeName = typeName, ParentId = parent != null ? parent.Id : null, Delegate = delegateName };
 			Instances[inst.Id] = inst;
 			var applet = Create(inst, page);
-			Result r = Run(applet, () =>
+			Result r = Run(applet, false, () =>
 			{
 				Result res = applet.CallSetDefaultValues();
 				args = args ?? new object[0];
@@ -182,14 +182,17 @@ namespace Welririx.UI.Web
 		}
 
 		/// <summary>Runs an applet's code between RetrieveStateSettings and SaveStateSettings, with its page commands going to its own instance.</summary>
-		internal static Result Run(VisualApplet applet, Func<Result> body)
+		internal static Result Run(VisualApplet applet, Func<Result> body) { return Run(applet, true, body); }
+
+		/// <summary>The opening request has no state to retrieve yet.</summary>
+		internal static Result Run(VisualApplet applet, bool retrieve, Func<Result> body)
 		{
 			var page = applet.Context.Page;
 			var previous = page.Executing;
 			page.Executing = applet.Context;
 			try
 			{
-				applet.CallRetrieveStateSettings();
+				if (retrieve) applet.CallRetrieveStateSettings();
 				Result r = body() ?? Result.Success;
 				if (Instances.ContainsKey(applet.Context.Instance.Id)) applet.CallSaveStateSettings(false);
 				return r;

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" Inherits="Welririx.UI.Web.Controls.Page" %>
+<w:UserControlContainer id="view" runat="server" />
