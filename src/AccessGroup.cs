@@ -21,6 +21,14 @@ namespace Welririx.Core.AccessControl
 		public string LowVersion { get; set; }
 		public string HighVersion { get; set; }
 
+		/// <summary>Deletes the group with its access items and their grants.</summary>
+		public override Result Delete()
+		{
+			GetProvider().Execute("DELETE FROM RoleRight WHERE AccessId IN (SELECT AccessId FROM AccessItem WHERE AccessGroupKey = @p0)", AccessGroupKey);
+			GetProvider().Execute("DELETE FROM AccessItem WHERE AccessGroupKey = @p0", AccessGroupKey);
+			return base.Delete();
+		}
+
 		/// <summary>Inserts the group and its own displayed access item (GroupPermission), whose id it answers in accessId.
 		/// A virtual group also gets a clone of each item of its source group.</summary>
 		public Result addAccessGrp(ref int accessId)

@@ -19,6 +19,13 @@ namespace Welririx.Core.AccessControl
 		public bool GroupPermission { get; set; }
 		public IAccessGroup AccessGroup { get; set; }
 
+		/// <summary>Deletes the item with its grants.</summary>
+		public override Result Delete()
+		{
+			GetProvider().Execute("DELETE FROM RoleRight WHERE AccessId = @p0", AccessId);
+			return base.Delete();
+		}
+
 		/// <summary>Loads into this item the first item matching the criteria.</summary>
 		public Result GetGroupAccessItem(Provider provider, DBOperativeCollection criteria)
 		{

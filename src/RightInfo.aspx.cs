@@ -7,7 +7,7 @@ using Welririx.Core;
 namespace Welririx.Core.AccessControl
 {
 	/// <summary>
-	/// Code-behind for RightInfo.aspx, the page AddRightApplet opens as a modal window. Its control
+	/// Code-behind for AccessRight.aspx, the permission page RightApplet shows. Its control
 	/// IDs are the ones that applet looks up.
 	/// </summary>
 	public class AccessRight1 : Welririx.UI.Web.Controls.Page

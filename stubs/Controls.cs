@@ -101,7 +101,11 @@ namespace Welririx.UI.Web.Controls
 	public class NavigationBar : ContainerControl { }
 	public class SearchGridLayout : ContainerControl { }
 	public class Splitter : ContainerControl { }
-	public class UserControlContainer : ContainerControl { }
+	/// <summary>Holds the controls of the user control swapped into it; its id prefixes their keys.</summary>
+	public class UserControlContainer : ContainerControl, INamingContainer
+	{
+		internal string LoadedPath;
+	}
 
 	public class Label : FrameworkControl
 	{
@@ -130,6 +134,7 @@ namespace Welririx.UI.Web.Controls
 		public event EventHandler TextChanged;
 
 		public new string Text { set { Value = value; } }
+		internal override object BindValue(object fromComponent) { return ValueType == "int" ? (object)Converter.CastToInt(fromComponent) : base.BindValue(fromComponent); }
 
 		internal override void ReadPost(NameValueCollection form)
 		{
@@ -376,18 +381,18 @@ namespace Welririx.UI.Web.Controls
 				foreach (var x in All<T>(c)) yield return x;
 		}
 
-		/// <summary>Puts the user controls swapped into containers back into the page; each takes its container's id, which prefixes its controls' keys.</summary>
+		/// <summary>Puts the controls of the user controls swapped into containers back into the page.</summary>
 		internal void LoadSwaps()
 		{
 			foreach (var swap in Instance.Swaps)
 			{
-				var container = Find(this, swap.Key);
+				var container = Find(this, swap.Key) as UserControlContainer;
 				string path = "~/" + swap.Value.Substring(swap.Value.LastIndexOf('/') + 1);
-				if (container == null || container.Controls.OfType<UserControl>().Any(u => u.AppRelativeVirtualPath == path)) continue;
+				if (container == null || container.LoadedPath == path) continue;
 				container.Controls.Clear();
 				var uc = LoadControl(path);
-				uc.ID = swap.Key;
-				container.Controls.Add(uc);
+				foreach (var c in uc.Controls.Cast<Control>().ToList()) container.Controls.Add(c);
+				container.LoadedPath = path;
 			}
 		}
 

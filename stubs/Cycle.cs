@@ -121,7 +121,7 @@ namespace Welririx.UI.Web
 			var source = parts[0] != "" ? Controls.Page.Find(page, parts[0]) as FrameworkControl : null;
 			var applet = AppletHost.Create(inst, page);
 			applet.VContext.ControlValues = new Hashtable(inst.Values);
-			applet.VContext.SourceID = source != null ? source.Key : null;
+			applet.VContext.SourceID = inst.LastSource = source != null ? source.Key : null;
 			string handler = null;
 			object[] args = null;
 			Action before = null;
@@ -174,6 +174,8 @@ namespace Welririx.UI.Web
 			});
 			if (source is Grid && parts[1] == "delete" && outcome.IsSuccess && inst.Messages.Count == messages)
 				((Grid)source).State.Removed.Add(parts[2]);
+			if (outcome.HasFailed && inst.Messages.Count == messages && inst.Validation.Count == 0 && AppletHost.Instances.ContainsKey(inst.Id))
+				inst.Messages.Add(outcome.Description);
 			ReloadNodes(page);
 		}
 

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Business;
 
@@ -129,12 +130,66 @@ namespace Welririx.HITS
 		Result CheckInDatabase();
 		string PrettyName { get; }
 	}
+
+	/// <summary>A product version (project) code of the HITS module (table HITSProjectCode).</summary>
+	public class HITSProjectCode : IHITSProjectCode
+	{
+		public string Code { get; set; }
+		public string PrettyName { get; private set; }
+
+		public Result Load()
+		{
+			object name = Welririx.Core.Data.Provider.Get(null).Scalar("SELECT Name FROM HITSProjectCode WHERE Code = @p0", Code ?? "");
+			if (name == null) return Result.NoDataFound;
+			PrettyName = (string)name;
+			return Result.Success;
+		}
+
+		/// <summary>Success with code 2005 when the code is not in the table.</summary>
+		public Result CheckInDatabase()
+		{
+			return Load() == Result.NoDataFound ? Result.Info(2005, "Unknown project code " + Code) : Result.Success;
+		}
+	}
 }
 
 namespace Welririx.MetaData
 {
 	/// <summary>The system licences of the metadata module; the licence server stand-in lists none.</summary>
 	public class SystemLicenseCollection : ArrayList { }
+}
+
+namespace Welririx.Metadata
+{
+	using Welririx.UI.Web;
+
+	/// <summary>The metadata module's licence picker: lists the system licences (none: the licence server stand-in refuses)
+	/// and returns the chosen ones, or the licences it was given.</summary>
+	public class MultiLicensePopupApplet : ChildVisualApplet
+	{
+		public Result InitView(string current)
+		{
+			SaveStateValue("current", current ?? "");
+			return OpenModalWindow(PagePath + "/LicensePopup.aspx", 400, 300, "Licences");
+		}
+
+		protected override Result InitialLoad()
+		{
+			var table = new System.Data.DataTable();
+			table.Columns.Add("License");
+			foreach (object license in new Welririx.MetaData.SystemLicenseCollection()) table.Rows.Add(license);
+			((Welririx.UI.Web.Controls.GridState)GetControlValue("lics")).AddData(table);
+			return Result.Success;
+		}
+
+		public Result OnOK()
+		{
+			var chosen = ((Welririx.UI.Web.Controls.GridState)GetControlValue("lics")).SelectedRows.Select(r => (string)r.Cells[0].Value).ToList();
+			return CloseModalView(chosen.Count > 0 ? string.Join(",", chosen) : (string)GetStateValue("current"));
+		}
+
+		public Result OnCancel() { return CloseModalView(); }
+	}
 }
 
 namespace Welririx.Search

@@ -133,6 +133,8 @@ namespace Welririx.UI.Web.Controls
 		/// <summary>The applet methods run when a node is expanded and when one is selected (markup).</summary>
 		public string ExpandHandler { get; set; }
 		public string SelectHandler { get; set; }
+		/// <summary>The root node's menu, "Text=Method" entries separated by ";" (markup).</summary>
+		public string RootMenu { get; set; }
 
 		internal TreeSelectionState State
 		{
@@ -143,7 +145,11 @@ namespace Welririx.UI.Web.Controls
 				if (s != null)
 				{
 					s.ExpandHandler = ExpandHandler;
-					s.Nodes[TreeSelectionState.RootId].Text = RootText ?? "Root";
+					var root = s.Nodes[TreeSelectionState.RootId];
+					root.Text = RootText ?? "Root";
+					if (RootMenu != null && root.ContextMenu.Count == 0)
+						foreach (var entry in RootMenu.Split(';').Select(e => e.Split('=')))
+							root.ContextMenu.Add(new MenuCommand(entry[0], entry[1]));
 				}
 				return s;
 			}
@@ -188,7 +194,7 @@ namespace Welririx.UI.Web.Controls
 			if (n.HasCheckBox)
 			{
 				shown.Add(id);
-				if (n.IsThreeStateParent)
+				if (n.IsThreeStateParent || s.IsMixed(n))
 				{
 					string st = s.IsMixed(n) ? "mixed" : s.IsOn(n) ? "on" : "off";
 					w.Write("<select name=\"" + Key + "$tri$" + H(id) + "\" aria-label=\"" + H(n.Text) + "\">" + string.Concat(new[] { "on", "off", "mixed" }.Select(o =>

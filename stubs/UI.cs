@@ -51,7 +51,7 @@ namespace Welririx.UI.Web
 	internal class AppletInstance
 	{
 		public string Id = Guid.NewGuid().ToString("N").Substring(0, 12);
-		public string TypeName, View, Title, ParentId, Delegate;
+		public string TypeName, View, Title, ParentId, Delegate, LastSource;
 		public bool Loaded;
 		public Hashtable State = new Hashtable();
 		public ComponentList Comps = new ComponentList();
@@ -222,6 +222,8 @@ namespace Welririx.UI.Web
 			if (callDelegate && inst.Delegate != null)
 			{
 				var p = Create(parent, applet.Context.Page);
+				p.VContext.ControlValues = new Hashtable(parent.Values);
+				p.VContext.SourceID = parent.LastSource;
 				Run(p, () => Invoke(p, inst.Delegate, results));
 			}
 		}
@@ -372,7 +374,7 @@ namespace Welririx.UI.Web
 		{
 			if (Instance.Values.ContainsKey(id) || Instance.Swaps.ContainsKey(id)) return id;
 			foreach (var swap in Instance.Swaps.Keys)
-				if (Instance.Values.ContainsKey(swap + "_" + id) || Instance.Swaps.Count == 1) return swap + "_" + id;
+				if (Instance.Values.ContainsKey(swap + "_" + id)) return swap + "_" + id;
 			var c = FindControl(id);
 			return c != null ? c.ClientID : id;
 		}

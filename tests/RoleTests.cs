@@ -8,8 +8,8 @@ namespace AccessControl.Tests
 		static Site RolesWithRights()
 		{
 			var site = RoleTreeTests.Roles();
-			site.Sql(@"INSERT INTO AccessGroup (AccessGroupKey, AccessGroupName, ParentKey) VALUES (1,'Sales',999),(2,'Orders',1);
-				INSERT INTO AccessItem (AccessId, AccessName, AccessGroupKey, GroupPermission) VALUES (10,'View orders',2,'N'),(11,'Edit orders',2,'N'),(12,'Reports',1,'N');
+			site.Sql(@"INSERT INTO AccessGroup (AccessGroupKey, AccessGroupName, ParentKey) VALUES (11,'Sales',999),(12,'Orders',11);
+				INSERT INTO AccessItem (AccessId, AccessName, AccessGroupKey, GroupPermission) VALUES (10,'View orders',12,'N'),(11,'Edit orders',12,'N'),(12,'Reports',11,'N');
 				INSERT INTO RoleRight (RoleKey, AccessId) VALUES (1002,10),(1002,11),(1003,12);");
 			return site;
 		}
