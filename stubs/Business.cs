@@ -34,6 +34,16 @@ namespace Welririx.Core.Business
 		public Result RollBackTransaction() { return GetProvider().Rollback(); }
 		public Result RollBackTransaction(string name) { return GetProvider().Rollback(); }
 
+		internal int KeyValue { get { return Key; } set { Key = value; } }
+
+		/// <summary>The next greater (or previous smaller) key of the table, or null.</summary>
+		internal object Neighbour(int key, bool next)
+		{
+			string k = IDOperativeByCommonID.Q(KeyName);
+			object v = GetProvider().Scalar("SELECT " + k + " FROM " + IDOperativeByCommonID.Q(Entity) + " WHERE " + k + (next ? " > " : " < ") + "@p0 ORDER BY " + k + (next ? "" : " DESC") + " LIMIT 1", key);
+			return v == null ? null : (object)Convert.ToInt32(v);
+		}
+
 		int Key
 		{
 			get { return (int)GetType().GetProperty(KeyName).GetValue(this, null); }

@@ -438,5 +438,13 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
-	public class InfoViewerPage : Page { }
+	/// <summary>The page of a record viewer: Previous and Next move over the records.</summary>
+	public class InfoViewerPage : Page
+	{
+		protected override void RenderChildren(HtmlTextWriter w)
+		{
+			w.Write("<p class=\"viewer\"><button type=\"submit\" name=\"__ev\" value=\"__info|previous\">Previous</button> <button type=\"submit\" name=\"__ev\" value=\"__info|next\">Next</button></p>");
+			base.RenderChildren(w);
+		}
+	}
 }

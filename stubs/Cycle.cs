@@ -91,9 +91,9 @@ namespace Welririx.UI.Web
 			if (page.Request.HttpMethod == "POST") Post(page, inst);
 			else
 			{
-				if (!inst.Loaded)
+				if (inst.LoadedView != inst.View)
 				{
-					inst.Loaded = true;
+					inst.LoadedView = inst.View;
 					var applet = AppletHost.Create(inst, page);
 					AppletHost.Run(applet, () => { var r = applet.CallInitialLoad(); WriteBoundControls(applet, page); return r; });
 				}
@@ -163,6 +163,17 @@ namespace Welririx.UI.Web
 				}
 			}
 			else if (source is EditBox && parts[1] == "popup") handler = ((EditBox)source).PopupHandler;
+			else if (parts[0] == "__info" && applet is InfoViewerApplet)
+			{
+				var viewer = (InfoViewerApplet)applet;
+				before = () =>
+				{
+					object key = viewer.Neighbour(parts[1] == "next");
+					if (key == null) return;
+					if (parts[1] == "next") viewer.InfoNextButtonClicked(key, false);
+					else viewer.InfoPreviousButtonClicked(key, false);
+				};
+			}
 			else if (source != null) handler = source.Handler;
 
 			int messages = inst.Messages.Count;
@@ -170,11 +181,14 @@ namespace Welririx.UI.Web
 			{
 				ReadBoundControls(applet, page);
 				if (before != null) before();
-				return handler != null ? AppletHost.Invoke(applet, handler, args) : Result.Success;
+				Result r = handler != null ? AppletHost.Invoke(applet, handler, args) : Result.Success;
+				if (System.IO.Path.GetFileName(inst.View) == System.IO.Path.GetFileName(page.Request.Path) && AppletHost.Instances.ContainsKey(inst.Id))
+					WriteBoundControls(applet, page);
+				return r;
 			});
-			if (source is Grid && parts[1] == "delete" && outcome.IsSuccess && inst.Messages.Count == messages)
+			if (source is Grid && parts[1] == "delete" && (outcome != null ? outcome.IsSuccess : inst.Messages.Count == messages))
 				((Grid)source).State.Removed.Add(parts[2]);
-			if (outcome.HasFailed && inst.Messages.Count == messages && inst.Validation.Count == 0 && AppletHost.Instances.ContainsKey(inst.Id))
+			if (outcome != null && outcome.HasFailed && inst.Messages.Count == messages && inst.Validation.Count == 0 && AppletHost.Instances.ContainsKey(inst.Id))
 				inst.Messages.Add(outcome.Description);
 			ReloadNodes(page);
 		}

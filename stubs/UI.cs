@@ -52,7 +52,7 @@ namespace Welririx.UI.Web
 	{
 		public string Id = Guid.NewGuid().ToString("N").Substring(0, 12);
 		public string TypeName, View, Title, ParentId, Delegate, LastSource;
-		public bool Loaded;
+		public string LoadedView;
 		public Hashtable State = new Hashtable();
 		public ComponentList Comps = new ComponentList();
 		public Dictionary<string, object> Values = new Dictionary<string, object>();
@@ -181,7 +181,8 @@ namespace Welririx.UI.Web
 			return r;
 		}
 
-		/// <summary>Runs an applet's code between RetrieveStateSettings and SaveStateSettings, with its page commands going to its own instance.</summary>
+		/// <summary>Runs an applet's code between RetrieveStateSettings and SaveStateSettings, with its page commands going to its own instance;
+		/// answers the code's result (null for a handler without one).</summary>
 		internal static Result Run(VisualApplet applet, Func<Result> body) { return Run(applet, true, body); }
 
 		/// <summary>The opening request has no state to retrieve yet.</summary>
@@ -193,7 +194,7 @@ namespace Welririx.UI.Web
 			try
 			{
 				if (retrieve) applet.CallRetrieveStateSettings();
-				Result r = body() ?? Result.Success;
+				Result r = body();
 				if (Instances.ContainsKey(applet.Context.Instance.Id)) applet.CallSaveStateSettings(false);
 				return r;
 			}
@@ -233,7 +234,7 @@ namespace Welririx.UI.Web
 			var m = applet.GetType().GetMethods().Where(x => x.Name == method)
 				.OrderBy(x => x.GetParameters().Length).First();
 			object r = m.Invoke(applet, m.GetParameters().Length == 0 ? null : new object[] { args ?? new object[0] });
-			return r as Result ?? Result.Success;
+			return m.ReturnType == typeof(void) ? null : r as Result ?? Result.Success;
 		}
 
 		/// <summary>Closes every applet of the session and goes home.</summary>
@@ -405,19 +406,36 @@ namespace Welririx.UI.Web
 			AppletHost.Close(this, results, results != null && results.Length > 0);
 			return Result.Success;
 		}
-		public void CloseModalView(bool final, params object[] results) { CloseModalView(results); }
+		/// <summary>Closes and calls the parent's delegate with the results (the flag is not one of them), even with none.</summary>
+		public void CloseModalView(bool final, params object[] results) { AppletHost.Close(this, results ?? new object[0], true); }
 		public virtual Result DefaultSelectRule() { return CloseModalView(); }
 	}
 
-	/// <summary>A record viewer: one component shown by key, with next and previous over the keys it was opened among.</summary>
+	/// <summary>A record viewer: one component shown by key; Next and Previous move to the neighbouring keys of its table.</summary>
 	public class InfoViewerApplet : VisualApplet
 	{
 		public Result InitInfoViewer(string key, string componentId)
 		{
 			SaveStateValue("InfoViewer.Id", componentId);
+			SaveStateValue("InfoViewer.Key", key);
 			return Result.Success;
 		}
-		public virtual Result InfoNextButtonClicked(object value, bool windowClosed) { return Result.Success; }
-		public virtual Result InfoPreviousButtonClicked(object value, bool windowClosed) { return Result.Success; }
+
+		/// <summary>The neighbouring key after (or before) the one shown, or null at the end.</summary>
+		internal object Neighbour(bool next)
+		{
+			var c = (Welririx.Core.Business.Component)CompList.GetByID((string)GetStateValue("InfoViewer.Id"));
+			return c.Neighbour(Converter.CastToInt(GetStateValue("InfoViewer.Key")), next);
+		}
+
+		Result Move(object value)
+		{
+			var c = (Welririx.Core.Business.Component)CompList.GetByID((string)GetStateValue("InfoViewer.Id"));
+			c.KeyValue = Converter.CastToInt(value);
+			SaveStateValue("InfoViewer.Key", value.ToString());
+			return c.LoadByKey();
+		}
+		public virtual Result InfoNextButtonClicked(object value, bool windowClosed) { return Move(value); }
+		public virtual Result InfoPreviousButtonClicked(object value, bool windowClosed) { return Move(value); }
 	}
 }

@@ -55,6 +55,10 @@ namespace AccessControl.Tests
 			Assert.DoesNotContain("value=\"10_accid\" checked", b.Html);
 			b.Tick(Tree + "$chk", true, "10_accid").Click("Close");
 			Assert.Equal("1,2,3,11,1503", Rights(site, 1002));
+
+			b.Node("Tree2", "Rights_1002").Click("Specify permissions for this role");
+			Assert.EndsWith("AccessRight.aspx", b.Url.Split('?')[0]);
+			Assert.Contains("value=\"A1\"", b.Html);
 		}
 
 		[Fact]
