@@ -13,8 +13,23 @@ namespace Welririx.Core.AccessControl
 		protected override string KeyName { get { return "AccessGroupKey"; } }
 		public int AccessGroupKey { get; set; }
 		public string AccessGroupName { get; set; }
-		IAccessGroup parent;
-		public IAccessGroup AccessGroupParent { get { return parent ?? (parent = new AccessGroup()); } set { parent = value; } }
+		AccessGroup parent;
+		int parentLoadedFor;
+
+		/// <summary>The parent group, loaded when first read after its key is known.</summary>
+		public IAccessGroup AccessGroupParent
+		{
+			get
+			{
+				if (parent == null) parent = new AccessGroup();
+				if (parent.AccessGroupKey != 0 && parent.AccessGroupKey != parentLoadedFor)
+				{
+					parentLoadedFor = parent.AccessGroupKey;
+					parent.LoadByKey();
+				}
+				return parent;
+			}
+		}
 		public bool IsVirtual { get; set; }
 		public int SourceGroupKey { get; set; }
 		public bool Display { get; set; }

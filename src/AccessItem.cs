@@ -19,6 +19,14 @@ namespace Welririx.Core.AccessControl
 		public bool GroupPermission { get; set; }
 		public IAccessGroup AccessGroup { get; set; }
 
+		/// <summary>Loads the item and its group.</summary>
+		public override Result LoadByKey()
+		{
+			Result result = base.LoadByKey();
+			if (result.IsSuccess && result != Result.NoDataFound) AccessGroup.LoadByKey();
+			return result;
+		}
+
 		/// <summary>Deletes the item with its grants.</summary>
 		public override Result Delete()
 		{

@@ -53,6 +53,14 @@ namespace Welririx.Core.AccessControl
 
 		public Result UpdateAccessUser() { return Update(); }
 
+		/// <summary>Deletes the user with its memberships and licence seats.</summary>
+		public override Result Delete()
+		{
+			GetProvider().Execute("DELETE FROM RoleUser WHERE UserKey = @p0", UserKey);
+			GetProvider().Execute("DELETE FROM UserLicense WHERE UserKey = @p0", UserKey);
+			return base.Delete();
+		}
+
 		/// <summary>Forgets every value, as on a new user.</summary>
 		public void Clear()
 		{

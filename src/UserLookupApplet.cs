@@ -143,7 +143,7 @@ namespace Welririx.Core.AccessControl
                     coll1.Add(new IDOperativeByCommonID("Resources", "Employee.ExpireDate", ComparisonOperator.Greater, ServerApplication.GetDateToday()));
                     // The two expire-date conditions are grouped in a nested collection so they
                     // are joined as one unit.
-                    dbOpColl.Add(new IDOpNestCollection(coll1, Concatinator.And
+                    dbOpColl.Add(new IDOpNestCollection(coll1, Concatinator.OR
                          , Concatinator.None));
 
                     break;

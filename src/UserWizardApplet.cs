@@ -365,7 +365,7 @@ namespace Welririx.Core.AccessControl
 						if(result.IsSuccess)
 						{
 							myRoleUser.User.UserKey = CurrentUser.UserKey;
-							result = myRoleUser.User.LoadByID();
+							result = myRoleUser.User.LoadByKey();
 							if(result.IsSuccess)
 							{
 								result = myRoleUser.Load();

@@ -182,8 +182,7 @@ namespace Welririx.UI.Web
 				ReadBoundControls(applet, page);
 				if (before != null) before();
 				Result r = handler != null ? AppletHost.Invoke(applet, handler, args) : Result.Success;
-				if (System.IO.Path.GetFileName(inst.View) == System.IO.Path.GetFileName(page.Request.Path) && AppletHost.Instances.ContainsKey(inst.Id))
-					WriteBoundControls(applet, page);
+				if (parts[0] == "__info") WriteBoundControls(applet, page);
 				return r;
 			});
 			if (source is Grid && parts[1] == "delete" && (outcome != null ? outcome.IsSuccess : inst.Messages.Count == messages))

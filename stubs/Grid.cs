@@ -148,7 +148,7 @@ namespace Welririx.UI.Web.Controls
 				var s = Value as GridState;
 				if (s == null && Inst != null)
 				{
-					Value = s = new GridState { Owner = Inst, Bind = Bind ?? "", Bound = !string.IsNullOrEmpty(Bind) };
+					Value = s = new GridState { Owner = Inst, Bind = Bind ?? "", Bound = !string.IsNullOrEmpty(Bind), CanDelete = DeleteHandler != null };
 					foreach (var c in Controls.OfType<GridColumn>())
 						s.AddColumn(new GridColumn(c.ID, c.DisplayName, null) { HideAlways = c.HideAlways, Bind = c.Bind, Zoom = c.Zoom, ZoomColumn = c.ZoomColumn, ZoomDelegate = c.ZoomDelegate });
 				}

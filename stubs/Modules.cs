@@ -45,6 +45,27 @@ namespace Welririx.Resources
 			}
 		}
 	}
+
+	/// <summary>The Resources module's employee viewer: shows one employee.</summary>
+	public class EmployeeViewerApplet : Welririx.UI.Web.ChildVisualApplet
+	{
+		public Result InitView(string employeeId)
+		{
+			var e = new Employee { EmployeeID = employeeId };
+			CompList.Add(e, "Employee");
+			Result r = e.Load();
+			return r + OpenModalWindow(PagePath + "/EmployeeViewer.aspx", 500, 400, "Employee");
+		}
+
+		public override Result GetMainBusObjPageCollection(out Welririx.UI.Web.BusObjPageCollection items)
+		{
+			items = new Welririx.UI.Web.BusObjPageCollection();
+			items.Add(new Welririx.UI.Web.BusObjPageItem("EmployeeViewer.aspx", "Welririx.Resources.EmployeeViewerApplet", "Employee"));
+			return Result.Success;
+		}
+
+		public Result OnClose() { return CloseModalView(); }
+	}
 }
 
 namespace Welririx.Core.RoleBasedFilters

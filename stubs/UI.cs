@@ -421,6 +421,14 @@ namespace Welririx.UI.Web
 			return Result.Success;
 		}
 
+		/// <summary>The viewed component is the view's main component.</summary>
+		public override Result GetMainBusObjPageCollection(out BusObjPageCollection BusObjColl)
+		{
+			BusObjColl = new BusObjPageCollection();
+			BusObjColl.Add(new BusObjPageItem(null, GetType().FullName, (string)GetStateValue("InfoViewer.Id")));
+			return Result.Success;
+		}
+
 		/// <summary>The neighbouring key after (or before) the one shown, or null at the end.</summary>
 		internal object Neighbour(bool next)
 		{
