@@ -46,6 +46,14 @@ namespace AccessControl.Tests
 		public void Sql(string sql) { host.Exec(sql); }
 		public string Scalar(string sql) { return (string)host.Scalar(sql); }
 		public Browser Browser() { return new Browser(host); }
+
+		/// <summary>A browser on the home page's applet (its class name), signed in as the user when one is given.</summary>
+		public Browser Open(string applet, string user = null)
+		{
+			var b = Browser();
+			if (user != null) b.Open("/Default.aspx").Set("UserName", user).Click("Switch");
+			return b.Open("/Default.aspx?open=Welririx.Core.AccessControl." + applet);
+		}
 	}
 
 	/// <summary>Runs inside the hosted application's domain.</summary>

@@ -6,12 +6,7 @@ namespace AccessControl.Tests
 {
 	public class PasswordTests
 	{
-		static Browser ChangePassword(Site site, string user = null)
-		{
-			var b = site.Browser();
-			if (user != null) b.Open("/Default.aspx").Set("UserName", user).Click("Switch");
-			return b.Open("/Default.aspx?open=Welririx.Core.AccessControl.ChangePasswordApplet");
-		}
+		static Browser ChangePassword(Site site, string user = null) { return site.Open("ChangePasswordApplet", user); }
 
 		static Browser Change(Browser b, string current, string password, string confirm = null)
 		{
@@ -105,7 +100,7 @@ namespace AccessControl.Tests
 		public void PasswordPolicy()
 		{
 			var site = RoleTreeTests.Roles();
-			var b = site.Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.PasswordSettingsApplet");
+			var b = site.Open("PasswordSettingsApplet");
 			Assert.Contains("name=\"ebLength\" id=\"ebLength\" value=\"6\"", b.Html);
 			Assert.Contains("name=\"ebHistory\" id=\"ebHistory\" value=\"3\"", b.Html);
 			b.Set("ebLength", "many").Click("Save");
@@ -113,7 +108,7 @@ namespace AccessControl.Tests
 			Assert.Equal("0", site.Scalar("SELECT COUNT(*) FROM Settings"));
 			b.Set("ebLength", "10").Set("ebDays", "30").Tick("cbNumeric", true).Click("Save");
 			Assert.Equal("7", site.Scalar("SELECT COUNT(*) FROM Settings WHERE ChangedBy = 'admin'"));
-			b = site.Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.PasswordSettingsApplet");
+			b = site.Open("PasswordSettingsApplet");
 			Assert.Contains("name=\"ebLength\" id=\"ebLength\" value=\"10\"", b.Html);
 			Assert.Contains("id=\"cbNumeric\" checked", b.Html);
 
@@ -122,6 +117,20 @@ namespace AccessControl.Tests
 			Change(b, "", "long-enough");
 			Assert.Equal("The password must contain a number.", b.Validation("ebPassword"));
 			Change(b, "", "long-enough-1");
+			Assert.Equal(new[] { "The password of admin was changed." }, b.Messages);
+		}
+	
+		[Fact]
+		public void MixedCaseAndSpecialCharacterRules()
+		{
+			var site = RoleTreeTests.Roles();
+			site.Open("PasswordSettingsApplet")
+				.Tick("cbMixedCase", true).Tick("cbSpecial", true).Click("Save");
+			var b = Change(ChangePassword(site), "", "lowercase-only");
+			Assert.Equal("The password must contain upper and lower case letters.", b.Validation("ebPassword"));
+			Change(b, "", "MixedButPlain");
+			Assert.Equal("The password must contain a special character.", b.Validation("ebPassword"));
+			Change(b, "", "Mixed-And-Special");
 			Assert.Equal(new[] { "The password of admin was changed." }, b.Messages);
 		}
 	}

@@ -65,7 +65,7 @@ namespace AccessControl.Tests
 		public void CatalogueShowsHiddenGroupsAndSavesNothing()
 		{
 			var site = Catalogue();
-			var b = site.Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.RightApplet");
+			var b = site.Open("RightApplet");
 			Assert.Equal(new[] { "Sales (20)", "Secret", "System (1)" }, b.Children("Root"));
 			Assert.DoesNotContain("btnLoad", b.Html);
 			Assert.DoesNotContain("ebLoVer", b.Html);
@@ -77,7 +77,7 @@ namespace AccessControl.Tests
 		public void AddRenameAndDeleteAGroup()
 		{
 			var site = Catalogue();
-			var b = site.Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.RightApplet").Menu(Tree, "Root", "Create Access Group");
+			var b = site.Open("RightApplet").Menu(Tree, "Root", "Create Access Group");
 			Assert.EndsWith("AccessGroupInfo.aspx", b.Url.Split('?')[0]);
 			b.Click("OK");
 			Assert.Equal("A value is required.", b.Validation("groupName"));
@@ -112,7 +112,7 @@ namespace AccessControl.Tests
 		public void AddRenameAndDeleteAPermission()
 		{
 			var site = Catalogue();
-			var b = site.Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.RightApplet").Node(Tree, "11", "expand")
+			var b = site.Open("RightApplet").Node(Tree, "11", "expand")
 				.Menu(Tree, "11", "Create Permission");
 			Assert.EndsWith("RightInfo.aspx", b.Url.Split('?')[0]);
 			b.Set("AccessName", "Forecasts").Click("OK");
@@ -137,7 +137,7 @@ namespace AccessControl.Tests
 		[Fact]
 		public void LicencePopupOffersNoLicenceAndKeepsTheField()
 		{
-			var b = Catalogue().Browser().Open("/Default.aspx?open=Welririx.Core.AccessControl.RightApplet").Menu(Tree, "Root", "Create Access Group");
+			var b = Catalogue().Open("RightApplet").Menu(Tree, "Root", "Create Access Group");
 			b.Set("ebLicenses", "HR").Press("__ev", "ebLicenses|popup");
 			Assert.EndsWith("LicensePopup.aspx", b.Url.Split('?')[0]);
 			Assert.Empty(b.Rows("lics"));

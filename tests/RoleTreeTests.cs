@@ -19,12 +19,7 @@ namespace AccessControl.Tests
 			return site;
 		}
 
-		internal static Browser AccessControl(Site site, string user = null)
-		{
-			var b = site.Browser();
-			if (user != null) b.Open("/Default.aspx").Set("UserName", user).Click("Switch");
-			return b.Open("/Default.aspx?open=Welririx.Core.AccessControl.AccessApplet");
-		}
+		internal static Browser AccessControl(Site site, string user = null) { return site.Open("AccessApplet", user); }
 
 		[Fact]
 		public void BrowseTheRoleTree()

@@ -16,12 +16,7 @@ namespace AccessControl.Tests
 			return site;
 		}
 
-		static Browser Lookup(Site site, string user = null)
-		{
-			var b = site.Browser();
-			if (user != null) b.Open("/Default.aspx").Set("UserName", user).Click("Switch");
-			return b.Open("/Default.aspx?open=Welririx.Core.AccessControl.UserLookupApplet").Click("Search");
-		}
+		static Browser Lookup(Site site, string user = null) { return site.Open("UserLookupApplet", user).Click("Search"); }
 
 		static string[] Names(Browser b) { return b.Rows("UsersList").Select(r => r[0]).ToArray(); }
 
@@ -134,12 +129,7 @@ namespace AccessControl.Tests
 			Assert.EndsWith("LicenseModule.aspx", b.Url.Split('?')[0]);
 		}
 
-		static Browser Wizard(Site site, string user = null)
-		{
-			var b = site.Browser();
-			if (user != null) b.Open("/Default.aspx").Set("UserName", user).Click("Switch");
-			return b.Open("/Default.aspx?open=Welririx.Core.AccessControl.UserWizardApplet");
-		}
+		static Browser Wizard(Site site, string user = null) { return site.Open("UserWizardApplet", user); }
 
 		[Fact]
 		public void NewUserChecksItsDetails()
