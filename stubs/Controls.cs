@@ -168,7 +168,8 @@ namespace Welririx.UI.Web.Controls
 
 		protected override void Render(HtmlTextWriter w)
 		{
-			w.Write("<input type=\"hidden\" name=\"__shown\" value=\"" + Key + "\" /><label class=\"field\"><input type=\"checkbox\" name=\"" + Key + "\" id=\"" + Key + "\""
+			if (Enabled) w.Write("<input type=\"hidden\" name=\"__shown\" value=\"" + Key + "\" />");
+			w.Write("<label class=\"field\"><input type=\"checkbox\" name=\"" + Key + "\" id=\"" + Key + "\""
 				+ (Value is bool && (bool)Value ? " checked" : "") + Disabled + " /> " + H(Text ?? ID) + "</label>");
 			RenderHandlerButton(w, "Apply");
 			RenderValidation(w);

@@ -88,7 +88,11 @@ namespace Welririx.UI.Web
 		{
 			var inst = page.Instance;
 			page.LoadSwaps();
-			if (page.Request.HttpMethod == "POST") Post(page, inst);
+			if (page.Request.HttpMethod == "POST")
+			{
+				try { Post(page, inst); }
+				catch (Exception e) { inst.Messages.Add(e.Message); }
+			}
 			else
 			{
 				if (inst.LoadedView != inst.View)

@@ -85,8 +85,10 @@ namespace AccessControl.Tests
 			Assert.Equal("cid", site.Scalar("SELECT UserName FROM AccessUser WHERE UserKey = 4"));
 
 			Assert.DoesNotContain("id=\"admin\" disabled", b.Html);
-			b = Lookup(site, "ann").Click("cid");
-			Assert.Contains("id=\"admin\" disabled", b.Html);
+			b = Lookup(site, "ann").Click("admin");
+			Assert.Contains("id=\"admin\" checked disabled", b.Html);
+			b.Set("ntName", "ADMIN-PC").Click("Save");
+			Assert.Equal("Y|ADMIN-PC", site.Scalar("SELECT RoleAdministrator || '|' || WindowsName FROM AccessUser WHERE UserKey = 1"));
 		}
 
 		[Fact]
