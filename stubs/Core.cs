@@ -34,7 +34,6 @@ namespace Welririx.Core
 		public static Result NoDataFound { get { return new Result(NoDataCode, "No data found.", false); } }
 		internal static Result Fail(string description) { return new Result(-1, description, true); }
 		internal static Result Info(int code, string description) { return new Result(code, description, false); }
-		internal static Result Fail(int code, string description) { return new Result(code, description, true); }
 
 		public bool IsSuccess { get { return !failed; } }
 		public bool HasFailed { get { return failed; } }

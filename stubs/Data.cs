@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web;
-using System.Web.Hosting;
 using Mono.Data.Sqlite;
 
 namespace Welririx.Core.Data

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Web;
-using System.Web.Hosting;
 using System.Xml;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 using Welririx.Core.Data;
