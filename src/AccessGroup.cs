@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
 
@@ -80,6 +82,22 @@ namespace Welririx.Core.AccessControl
 			var criteria = new DBOperativeCollection();
 			criteria.Add(new IDOperativeByCommonID("Core.AccessControl", "AccessGroup.AccessGroupParent.AccessGroupKey", ComparisonOperator.Equal, AccessGroupParent));
 			return Load(criteria);
+		}
+
+		/// <summary>Each group's path of names from the top of the tree, joined by the separator ("" for the root 999).</summary>
+		internal static Dictionary<int, string> GroupPaths(Provider provider, string separator)
+		{
+			var groups = provider.Query("SELECT AccessGroupKey, AccessGroupName, ParentKey FROM AccessGroup").Rows.Cast<DataRow>().ToDictionary(g => Convert.ToInt32(g["AccessGroupKey"]));
+			var paths = new Dictionary<int, string>();
+			foreach (int start in groups.Keys)
+			{
+				string path = "";
+				DataRow g;
+				for (int key = start; key != 999 && groups.TryGetValue(key, out g); key = Convert.ToInt32(g["ParentKey"]))
+					path = g["AccessGroupName"] + (path == "" ? "" : separator + path);
+				paths[start] = path;
+			}
+			return paths;
 		}
 
 		static ArrayList All(Provider provider)

@@ -30,17 +30,14 @@ namespace Welririx.Core.AccessControl
 			var rows = GetProvider().Query("SELECT i.AccessId, i.AccessName, i.AccessGroupKey, r1.AccessId IS NOT NULL AS In1, r2.AccessId IS NOT NULL AS In2 FROM AccessItem i"
 				+ " LEFT JOIN RoleRight r1 ON r1.AccessId = i.AccessId AND r1.RoleKey = @p0 LEFT JOIN RoleRight r2 ON r2.AccessId = i.AccessId AND r2.RoleKey = @p1"
 				+ " WHERE (r1.AccessId IS NULL) <> (r2.AccessId IS NULL) ORDER BY i.AccessId", RoleKey, other.RoleKey);
-			var groups = GetProvider().Query("SELECT AccessGroupKey, AccessGroupName, ParentKey FROM AccessGroup").Rows.Cast<DataRow>()
-				.ToDictionary(g => Convert.ToInt32(g["AccessGroupKey"]));
+			var paths = AccessGroupCollection.GroupPaths(GetProvider(), "->");
 			var table = new DataTable();
 			foreach (var c in new[] { "AccessId", "ParentGroupPath", "Permission", "InRole1", "InRole2" }) table.Columns.Add(c);
 			foreach (DataRow r in rows.Rows)
 			{
-				string path = "";
-				DataRow g;
-				for (int key = Convert.ToInt32(r["AccessGroupKey"]); key != 999 && groups.TryGetValue(key, out g); key = Convert.ToInt32(g["ParentKey"]))
-					path = g["AccessGroupName"] + (path == "" ? "" : "->" + path);
-				table.Rows.Add(r["AccessId"].ToString(), path, r["AccessName"], Convert.ToInt32(r["In1"]) == 1 ? "Yes" : "No", Convert.ToInt32(r["In2"]) == 1 ? "Yes" : "No");
+				string path;
+				paths.TryGetValue(Convert.ToInt32(r["AccessGroupKey"]), out path);
+				table.Rows.Add(r["AccessId"].ToString(), path ?? "", r["AccessName"], Convert.ToInt32(r["In1"]) == 1 ? "Yes" : "No", Convert.ToInt32(r["In2"]) == 1 ? "Yes" : "No");
 			}
 			differences = new DataTablePager(table);
 			return Result.Success;

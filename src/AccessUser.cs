@@ -96,13 +96,12 @@ namespace Welririx.Core.AccessControl
 		public bool HaveAccRight(string rightPath)
 		{
 			var p = GetProvider();
-			var groups = p.Query("SELECT AccessGroupKey, AccessGroupName, ParentKey FROM AccessGroup").Rows.Cast<DataRow>().ToDictionary(g => Convert.ToInt32(g["AccessGroupKey"]));
+			var paths = AccessGroupCollection.GroupPaths(p, "/");
 			foreach (DataRow item in p.Query("SELECT i.AccessName, i.AccessGroupKey FROM RoleRight rr JOIN RoleUser ru ON ru.RoleKey = rr.RoleKey JOIN AccessItem i ON i.AccessId = rr.AccessId WHERE ru.UserKey = @p0", UserKey).Rows)
 			{
-				string path = (string)item["AccessName"];
-				DataRow g;
-				for (int key = Convert.ToInt32(item["AccessGroupKey"]); key != 999 && groups.TryGetValue(key, out g); key = Convert.ToInt32(g["ParentKey"]))
-					path = g["AccessGroupName"] + "/" + path;
+				string group;
+				paths.TryGetValue(Convert.ToInt32(item["AccessGroupKey"]), out group);
+				string path = string.IsNullOrEmpty(group) ? (string)item["AccessName"] : group + "/" + item["AccessName"];
 				if (string.Equals(path, rightPath, StringComparison.OrdinalIgnoreCase)) return true;
 			}
 			return false;

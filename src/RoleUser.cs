@@ -55,8 +55,10 @@ namespace Welririx.Core.AccessControl
 		/// <summary>Sets isEndRole to whether the role has no child roles.</summary>
 		public Result IsEndRole(Provider provider, int roleKey, ref bool isEndRole)
 		{
-			isEndRole = Convert.ToInt32(provider.Scalar("SELECT COUNT(*) FROM SubRole WHERE ParentRoleKey = @p0", roleKey)) == 0;
-			return Result.Success;
+			bool hasChildren = false;
+			Result result = new SubRoleCollection().HasChiled(provider, roleKey, ref hasChildren);
+			isEndRole = !hasChildren;
+			return result;
 		}
 	}
 }

@@ -126,6 +126,24 @@ namespace Welririx.Core.Business
 			return Result.Success;
 		}
 
+		/// <summary>The components of a class whose rows match the criteria (at most max, when above 0).</summary>
+		internal static List<Component> Find(Type type, DBOperativeCollection criteria, int max)
+		{
+			var p = Provider.Get(null);
+			var args = new List<object>();
+			string entity = type.Name;
+			string sql = "SELECT * FROM " + IDOperativeByCommonID.Q(entity) + " WHERE " + (criteria ?? new DBOperativeCollection()).ToSql(p, entity, args);
+			if (max > 0) sql += " LIMIT " + max;
+			var found = new List<Component>();
+			foreach (DataRow row in p.Query(sql, args.ToArray()).Rows)
+			{
+				var item = (Component)Activator.CreateInstance(type);
+				item.Fill(row);
+				found.Add(item);
+			}
+			return found;
+		}
+
 		/// <summary>Finds the row by the key, or where the key is not set, by the values set on the component.</summary>
 		public virtual Result Load()
 		{
@@ -195,17 +213,8 @@ namespace Welririx.Core.Business
 		/// <summary>Replaces the items with the rows matching the criteria; NoDataFound when none.</summary>
 		public Result Load(DBOperativeCollection criteria)
 		{
-			var args = new List<object>();
-			string entity = typeof(T).Name;
-			string sql = "SELECT * FROM " + IDOperativeByCommonID.Q(entity) + " WHERE " + (criteria ?? new DBOperativeCollection()).ToSql(GetProvider(), entity, args);
-			if (MaxCollectionRecords > 0) sql += " LIMIT " + MaxCollectionRecords;
 			items.Clear();
-			foreach (DataRow row in GetProvider().Query(sql, args.ToArray()).Rows)
-			{
-				var item = new T();
-				item.Fill(row);
-				items.Add(item);
-			}
+			items.AddRange(Component.Find(typeof(T), criteria, MaxCollectionRecords));
 			return items.Count == 0 ? Result.NoDataFound : Result.Success;
 		}
 	}

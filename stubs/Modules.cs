@@ -263,18 +263,11 @@ namespace Welririx.Search
 				if (!string.IsNullOrEmpty(value)) criteria.Add(new IDOperativeByCommonID("", entity + "." + box[1], value.Trim()));
 			}
 			var grid = (GridState)GetControlValue((string)GetStateValue("Search.Grid"));
-			var args = new System.Collections.Generic.List<object>();
-			var p = Provider.Get(null);
-			var rows = p.Query("SELECT * FROM " + IDOperativeByCommonID.Q(entity) + " WHERE " + criteria.ToSql(p, entity, args), args.ToArray());
 			var table = new DataTable();
 			var columns = grid.Columns.Cast<GridColumn>().ToList();
 			foreach (var c in columns) table.Columns.Add(c.ID);
-			foreach (DataRow row in rows.Rows)
-			{
-				var found = (Component)Activator.CreateInstance(main.GetType());
-				found.Fill(row);
+			foreach (var found in Component.Find(main.GetType(), criteria, 0))
 				table.Rows.Add(columns.Select(c => (object)Convert.ToString(AppletCycle.Read(found, c.Bind))).ToArray());
-			}
 			grid.AddData(table);
 			return Result.Success;
 		}

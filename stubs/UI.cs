@@ -86,6 +86,7 @@ namespace Welririx.UI.Web
 		const string SessionKey = "Welririx.Applets";
 		internal const string HomeMessages = "Welririx.HomeMessages";
 		static readonly Dictionary<Type, Type> implementations = new Dictionary<Type, Type>();
+		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
 		internal static Dictionary<string, AppletInstance> Instances
 		{
@@ -100,12 +101,15 @@ namespace Welririx.UI.Web
 
 		internal static Type FindType(string name)
 		{
-			foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				var t = a.GetType(name, false);
-				if (t != null) return t;
-			}
-			throw new TypeLoadException("No class " + name);
+			Type t;
+			lock (types)
+				if (!types.TryGetValue(name, out t))
+				{
+					t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false)).FirstOrDefault(x => x != null);
+					if (t == null) throw new TypeLoadException("No class " + name);
+					types[name] = t;
+				}
+			return t;
 		}
 
 		internal static object CreateObject(string typeName) { return Activator.CreateInstance(FindType(typeName)); }
@@ -298,7 +302,7 @@ namespace Welririx.UI.Web
 		public void CallChildApplet(string name) { CallChildApplet(name, null); }
 		public Result CallChildApplet(string name, EventDelegate callback, params object[] args)
 		{
-			return AppletHost.Open(name, Instance, callback != null ? callback.Method.Name : null, args, Page);
+			return CallChildApplet(name, callback != null ? callback.Method.Name : null, args);
 		}
 		internal Result CallChildApplet(string name, string callback, object[] args)
 		{
