@@ -130,6 +130,7 @@ namespace Welririx.Core.AccessControl
             Strings.LoadLocalString(ref Rkey3,this,"RoleDescription");
             //Clean all columns
             gridModify.ClearColumns();
+            gridModify.Bind = "";
 			GridColumn Rkey_Col=new GridColumn("Rkey",Rkey,null);
 			GridColumn Rkey2_Col=new GridColumn("Rkey2",Rkey2,null);
 			GridColumn Rkey3_Col=new GridColumn("Rkey3",Rkey3,null);
@@ -1018,6 +1019,7 @@ namespace Welririx.Core.AccessControl
                 string _action=(string)(obj[1]);
                 if(_nodeId==root.ToString()) {
                     string _root="Root";
+                    m_ParentKey=_root;
                     Page.AddCommand(new CmdResetNode(AccessControlTreeId,_root));	//update the tree view
                     result = GetChildrenNodes(int.Parse(_nodeId),true);	//update the data bind grid on right
                 }
@@ -1028,6 +1030,7 @@ namespace Welririx.Core.AccessControl
                         Page.AddCommand(new CmdResetNodeAndSiblings(AccessControlTreeId,_nodeId));
                     }
                     else {
+                        m_ParentKey=_nodeId;
                         Page.AddCommand(new CmdResetNode(AccessControlTreeId,_nodeId));
                         result = GetChildrenNodes(int.Parse(_nodeId),true);
                     }

@@ -315,6 +315,7 @@ namespace Welririx.Core.AccessControl
 				{
 					PermissionInfo myGroupNode = new PermissionInfo();
 					myGroupNode.PermissionName = oAccessGroup.AccessGroupName;
+					myGroupNode.Key = oAccessGroup.AccessGroupKey;
 					if (parentNode.Equals(rootSt))
 						myGroupNode.ParentLink = root;
 					else

@@ -104,6 +104,7 @@ namespace Welririx.Core.AccessControl
 			// Keys below 1 are not real users, so nothing is loaded and success is returned.
 			if( userKey < 1 )
 				return res;
+			m_ParentKey = userKey.ToString();
 
 			IRoleUserCollection roleUserColl = (IRoleUserCollection) CompList.GetByID(RoleUsersList);
 			roleUserColl.User = userKey;

@@ -69,7 +69,7 @@ namespace Welririx.UI.Web
 
 		static void ReadBoundControls(VisualApplet applet, Controls.Page page)
 		{
-			foreach (var c in Controls.Page.All<FrameworkControl>(page).Where(c => !string.IsNullOrEmpty(c.Bind) && c.Value != null))
+			foreach (var c in Controls.Page.All<FrameworkControl>(page).Where(c => !string.IsNullOrEmpty(c.Bind) && c.Value != null && c.Enabled))
 			{
 				PropertyInfo prop;
 				var target = Resolve(applet, FileOf(c), c.Bind, out prop);
@@ -186,7 +186,7 @@ namespace Welririx.UI.Web
 				ReadBoundControls(applet, page);
 				if (before != null) before();
 				Result r = handler != null ? AppletHost.Invoke(applet, handler, args) : Result.Success;
-				if (parts[0] == "__info") WriteBoundControls(applet, page);
+				if (applet is InfoViewerApplet) WriteBoundControls(applet, page);
 				return r;
 			});
 			if (source is Grid && parts[1] == "delete" && (outcome != null ? outcome.IsSuccess : inst.Messages.Count == messages))

@@ -76,6 +76,8 @@ namespace Welririx.UI.Web.Controls
 			if (Nodes.ContainsKey(node.Id)) Remove(node.Id);
 			Nodes[node.Id] = node;
 			ChildrenOf(parent).Add(node.Id);
+			// a closed node acted on that never loaded its children stays to load them all when opened
+			if (parent == ActionNodeId && !Expanded.Contains(parent) && !Loaded.Contains(parent)) return;
 			Loaded.Add(parent);
 			Expanded.Add(parent);
 		}

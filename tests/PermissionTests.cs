@@ -59,6 +59,8 @@ namespace AccessControl.Tests
 			b.Node("Tree2", "Rights_1002").Click("Specify permissions for this role");
 			Assert.EndsWith("AccessRight.aspx", b.Url.Split('?')[0]);
 			Assert.Contains("value=\"A1\"", b.Html);
+			b.Node(Tree, "11", "expand").Menu(Tree, "12", "Rename Group").Set("groupName", "Orders2").Click("OK").Set(Tree + "$tri$11", "on").Click("Update");
+			Assert.Equal("1,2,3,10,11,13,20,21,1503", Rights(site, 1002));
 		}
 
 		[Fact]
@@ -100,7 +102,7 @@ namespace AccessControl.Tests
 			b.Click("Cancel");
 
 			Assert.DoesNotContain(Tree + "|menu|11|3", b.Html);
-			b.Menu(Tree, "100000", "Create Access Group").Set("groupName", "Sub").Click("OK");
+			b.Menu(Tree, "100000", "Create Access Group").Set("groupName", "Sub").Click("OK").Node(Tree, "100000", "expand");
 			b.Menu(Tree, "100000", "Delete Group");
 			Assert.Equal(new[] { "This group has child groups; delete them first." }, b.Messages);
 			b.Menu(Tree, "100002", "Delete Group").Menu(Tree, "100000", "Delete Group");
@@ -112,11 +114,10 @@ namespace AccessControl.Tests
 		public void AddRenameAndDeleteAPermission()
 		{
 			var site = Catalogue();
-			var b = site.Open("RightApplet").Node(Tree, "11", "expand")
-				.Menu(Tree, "11", "Create Permission");
+			var b = site.Open("RightApplet").Menu(Tree, "11", "Create Permission");
 			Assert.EndsWith("RightInfo.aspx", b.Url.Split('?')[0]);
-			b.Set("AccessName", "Forecasts").Click("OK");
-			Assert.Contains("Forecasts(100000)", b.Children("11"));
+			b.Set("AccessName", "Forecasts").Click("OK").Node(Tree, "11", "expand");
+			Assert.Equal(new[] { "Forecasts(100000)", "Orders (21)", "Reports(13)", "Sales(20)" }, b.Children("11"));
 			b.Menu(Tree, "11", "Create Permission").Set("AccessName", "Reports").Click("OK");
 			Assert.Equal("This group already has a permission with that name.", b.Validation("AccessName"));
 			b.Click("Cancel");

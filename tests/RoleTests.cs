@@ -18,29 +18,32 @@ namespace AccessControl.Tests
 		public void CreateARoleAtTheTop()
 		{
 			var site = RoleTreeTests.Roles();
-			var b = RoleTreeTests.AccessControl(site).Click("Create");
+			var b = RoleTreeTests.AccessControl(site).Node("Tree2", "1004").Node("Tree2", "Root", "expand").Click("Create");
 			Assert.EndsWith("RoleInfo.aspx", b.Url.Split('?')[0]);
 			b.Set("RoleName", "C").Set("RoleDesc", "Role C").Click("Update");
-			Assert.Equal(new[] { "A", "B", "C" }, b.Children("Root"));
 			Assert.Contains(new[] { "C", "Role C" }, b.Rows("RoleList").Select(r => r.Take(2).ToArray()));
 			Assert.Equal("999", site.Scalar("SELECT ParentRoleKey FROM SubRole s JOIN AccessRole r ON r.RoleKey = s.RoleKey WHERE RoleName = 'C'"));
 
 			b.Click("Create").Set("RoleName", "D").Click("Cancel");
-			Assert.Equal(new[] { "A", "B", "C" }, b.Children("Root"));
+			b.Click("Delete", "RoleList|delete|" + site.Scalar("SELECT RoleKey FROM AccessRole WHERE RoleName = 'C'"));
+			Assert.Equal(new[] { "A", "B" }, b.Node("Tree2", "Root", "expand").Children("Root"));
 
 			b = RoleTreeTests.AccessControl(site, "ann").Click("Create");
 			Assert.Equal(new[] { "Only a role administrator can create a role at the top of the tree." }, b.Messages);
-			Assert.Equal("6", site.Scalar("SELECT COUNT(*) FROM AccessRole"));
+			Assert.Equal("5", site.Scalar("SELECT COUNT(*) FROM AccessRole"));
 		}
 
 		[Fact]
 		public void CreateARoleUnderARole()
 		{
 			var site = RoleTreeTests.Roles();
-			var b = RoleTreeTests.AccessControl(site).Node("Tree2", "1001", "expand").Menu("Tree2", "1001", "Create Role");
+			var b = RoleTreeTests.AccessControl(site).Node("Tree2", "1004").Menu("Tree2", "1001", "Create Role");
 			b.Set("RoleName", "A3").Click("Update");
-			Assert.Equal(new[] { "A1", "A2", "A3" }, b.Children("1001"));
-			Assert.Equal("1001", site.Scalar("SELECT ParentRoleKey FROM SubRole s JOIN AccessRole r ON r.RoleKey = s.RoleKey WHERE RoleName = 'A3'"));
+			Assert.Equal(new[] { "A1", "A2", "A3" }, b.Rows("RoleList").Select(r => r[0]));
+			string a3 = site.Scalar("SELECT s.ParentRoleKey || '|' || r.RoleKey FROM SubRole s JOIN AccessRole r ON r.RoleKey = s.RoleKey WHERE RoleName = 'A3'");
+			Assert.StartsWith("1001|", a3);
+			b.Click("Delete", "RoleList|delete|" + a3.Split('|')[1]);
+			Assert.Equal(new[] { "A1", "A2" }, b.Node("Tree2", "1001", "expand").Children("1001"));
 
 			b.Node("Tree2", "1002").Click("Create");
 			Assert.Equal(new[] { "A sub-role can't be created under this role because it has users." }, b.Messages);
@@ -62,7 +65,7 @@ namespace AccessControl.Tests
 		public void DeleteARoleFromTheGridAndFromTheTree()
 		{
 			var site = RolesWithRights();
-			var b = RoleTreeTests.AccessControl(site).Node("Tree2", "1001", "expand").Node("Tree2", "1001");
+			var b = RoleTreeTests.AccessControl(site).Node("Tree2", "1001", "expand").Node("Tree2", "1002", "expand").Node("Tree2", "Users_1002").Node("Tree2", "1001");
 			b.Click("Delete", "RoleList|delete|1003");
 			Assert.Equal(new[] { "A1" }, b.Children("1001"));
 			Assert.Equal(new[] { "A1" }, b.Rows("RoleList").Select(r => r[0]));

@@ -83,6 +83,8 @@ namespace AccessControl.Tests
 			b.Set("userName", "ann").Click("Save");
 			Assert.Equal(new[] { "Another user already has this user name." }, b.Messages);
 			Assert.Equal("cid", site.Scalar("SELECT UserName FROM AccessUser WHERE UserKey = 4"));
+			b.Set("userName", "cid").Set("employeeId", "E2").Click("Save");
+			Assert.Contains("value=\"Baker\"", b.Html);
 
 			Assert.DoesNotContain("id=\"admin\" disabled", b.Html);
 			b = Lookup(site, "ann").Click("admin");
@@ -98,6 +100,8 @@ namespace AccessControl.Tests
 			site.Sql("INSERT INTO RoleUser (RoleKey, UserKey) VALUES (1003, 4)");
 			var b = Lookup(site).Click("cid").Click("Delete", "roleInfo|delete|1004");
 			Assert.Equal("1003", site.Scalar("SELECT group_concat(RoleKey) FROM RoleUser WHERE UserKey = 4"));
+			b.Click("Previous").Click("Delete", "roleInfo|delete|1002");
+			Assert.Equal("2", site.Scalar("SELECT group_concat(UserKey) FROM RoleUser WHERE RoleKey = 1002"));
 		}
 
 		[Fact]
