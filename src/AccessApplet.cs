@@ -504,7 +504,7 @@ namespace Welririx.Core.AccessControl
                     switch(_nodeIds[0])
                     {
                         case "Users":
-                            GetUsersGrid(_accessKey);
+                            GetUsersGrid(_accessKey).Assert();
                             break;
                         case "Filters":
                             GetFiltersGrid(_accessKey);
@@ -648,6 +648,8 @@ namespace Welririx.Core.AccessControl
 					}
                     if (deleteRoleUser != null) {
                         result = deleteRoleUser.Delete();
+                        if (result.HasFailed)
+                            OpenMessageBox(result.Description);
                         return;
                     }
                 }
@@ -825,7 +827,7 @@ namespace Welririx.Core.AccessControl
                                 }
                                 
                                 if(result.IsSuccess) {
-                                    if(_Role.Load().IsSuccess) {
+                                    if((result = _Role.Load()).IsSuccess) {
                                         result = _Role.Delete();	// delete the Role
                                         if (result.IsSuccess) {
                                             result = _DeleteSubRole.CommitTransaction();
@@ -843,6 +845,9 @@ namespace Welririx.Core.AccessControl
                                             result += _DeleteSubRole.RollBackTransaction();
                                             OpenMessageBox(result.Description);
                                         }
+                                    } else {
+                                        result += _DeleteSubRole.RollBackTransaction();
+                                        OpenMessageBox(result.Description);
                                     }
                                 } else {
                                     result += _DeleteSubRole.RollBackTransaction();
@@ -1045,7 +1050,7 @@ namespace Welririx.Core.AccessControl
             string _TheNodeId=treeState.ActionNodeId;	//get the selected tree node id string
             m_ParentKey=_TheNodeId;
             string _tmpstr="";
-            if (_TheNodeId.IndexOf("_")>0) 
+            if (_TheNodeId.IndexOf("_")>0 || _TheNodeId == "Root") 
             {
                 Strings.LoadLocalString(ref _tmpstr,this,"DeleteRule");
                 OpenMessageBox(_tmpstr);
@@ -1128,7 +1133,7 @@ namespace Welririx.Core.AccessControl
 
                             if(result.IsSuccess) 
                             {
-                                if(_Role.Load().IsSuccess) 
+                                if((result = _Role.Load()).IsSuccess) 
                                 {
                                     result = _Role.Delete();	// delete the Role
                                     if (result.IsSuccess) 
@@ -1141,6 +1146,11 @@ namespace Welririx.Core.AccessControl
                                         result += _DeleteSubRole.RollBackTransaction();
                                         OpenMessageBox(result.Description);
                                     }
+                                }
+                                else 
+                                {
+                                    result += _DeleteSubRole.RollBackTransaction();
+                                    OpenMessageBox(result.Description);
                                 }
                             } 
                             else 
@@ -1251,7 +1261,7 @@ namespace Welririx.Core.AccessControl
             Welririx.Core.RoleBasedFilters.IRoleBasedTableFilterRoleCollection filterRoles =
                 (Welririx.Core.RoleBasedFilters.IRoleBasedTableFilterRoleCollection)NewComponent("Welririx.Core.RoleBasedFilters.RoleBasedTableFilterRoleCollection", _CurUser);
             filterRoles.AccessRole = roleKey;
-            filterRoles.Load();
+            result = filterRoles.Load();
             if (result.IsSuccess)
             {
                 GridState FilterList = (GridState)(GetControlValue("RoleList"));	//But in the grid has no user's info

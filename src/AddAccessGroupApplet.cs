@@ -21,10 +21,9 @@ namespace Welririx.Core.AccessControl
 		/// </summary>
 		private string m_ParentKey;
 		/// <summary>
-		/// This is static, so it is shared by every instance and session. It is also not kept in
-		/// state, unlike in AddRightApplet.
+		/// The action ("Add" or "Update") that InitView set, kept in state under actionType.
 		/// </summary>
-		private static string actionType;
+		private string actionType;
 		/// <summary>
 		/// Key used as the parent when a group is added at "Root".
 		/// </summary>
@@ -101,8 +100,8 @@ namespace Welririx.Core.AccessControl
 					ebGroupKey.Visible = true;
 				
 				EditBox ebLicenses = (EditBox)FindControl("ebLicenses");
-				if(ebGroupKey != null)
-					ebGroupKey.ShowPopupWhenDisabled = false;
+				if(ebLicenses != null)
+					ebLicenses.ShowPopupWhenDisabled = false;
 
 				//Show Access group Display Box
 				CheckBox ckDisplay = (CheckBox)FindControl("CkDisplay");
@@ -192,6 +191,7 @@ namespace Welririx.Core.AccessControl
 		{
 			Result res=base.RetrieveStateSettings ();
 			m_ParentKey = (string) GetStateValue("PARENT_KEY");			
+			actionType = (string) GetStateValue("actionType");
 			return res;
 		}
 		
@@ -199,12 +199,14 @@ namespace Welririx.Core.AccessControl
 		{
 			base.SaveStateSettings (final);
 			SaveStateValue("PARENT_KEY",m_ParentKey);
+			SaveStateValue("actionType",actionType);
 		}
 
 		protected override void CleanUpStateSettings()
 		{
 			base.CleanUpStateSettings ();
 			ClearStateValue("PARENT_KEY");
+			ClearStateValue("actionType");
 		}
 		
 		/// <summary>
@@ -356,7 +358,7 @@ namespace Welririx.Core.AccessControl
 								res = hi.CheckInDatabase();
 								if(res.Code == 2005)
 								{
-									naviURL = string.Format("Invalid value for {0}.",lo.PrettyName);
+									naviURL = string.Format("Invalid value for {0}.",hi.PrettyName);
 									if (ServerApplication.Strings != null)
 										res = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", hi.PrettyName, dHi);
 										
@@ -383,11 +385,11 @@ namespace Welririx.Core.AccessControl
 						int m_ParentKeyVal;
 
 						// "Root" maps to key 999. Any other node must parse as an integer or this
-						// throws.
+						// throws. On "Update" the node is the group itself, so its parent is used.
 						if (m_ParentKey.Equals("Root"))
 							m_ParentKeyVal = root;
 						else
-							m_ParentKeyVal = Int32.Parse(m_ParentKey);
+							m_ParentKeyVal = actionType.Equals("Update") ? m.AccessGroupParent.AccessGroupKey : Int32.Parse(m_ParentKey);
 
 						IAccessGroupCollection Groups = (IAccessGroupCollection)NewComponent("Welririx.Core.AccessControl.AccessGroupCollection");
 			
@@ -411,11 +413,11 @@ namespace Welririx.Core.AccessControl
 							)
 							);
 							
-							// Any row with the same parent and name blocks the save. This includes
-							// the group itself on an update when its name is unchanged.
+							// Any other group with the same parent and name blocks the save; on an
+							// update the group itself is no duplicate.
 							res=Groups.Load(conds);
 							//If found same group, give out error
-							if (res.IsSuccess  && !res.IsNoDataFound)
+							if (res.IsSuccess  && !res.IsNoDataFound && ((IAccessGroup)Groups[0]).AccessGroupKey != m.AccessGroupKey)
 								create=false;
 							
 							if (create)

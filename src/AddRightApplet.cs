@@ -19,7 +19,7 @@ namespace Welririx.Core.AccessControl
 		private string actionType;
 
 		/// <summary>
-		/// Records the node and action, then opens RightInfo.aspx as a 500x236 modal. Unlike the
+		/// Records the node and action, then opens RightInfo.aspx as a 500x236 modal. As in the
 		/// group applet, actionType is kept in state.
 		/// </summary>
 		public Result InitView (string clickedNode, string action)
@@ -214,7 +214,7 @@ namespace Welririx.Core.AccessControl
 							res = hi.CheckInDatabase();
 							if(res.Code == 2005)
 							{
-								naviURL = string.Format("Invalid value for {0}.",lo.PrettyName);
+								naviURL = string.Format("Invalid value for {0}.",hi.PrettyName);
 								if (ServerApplication.Strings != null)
 									fres = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", hi.PrettyName, dHi);
 										
@@ -243,14 +243,14 @@ namespace Welririx.Core.AccessControl
 			
 				DBOperativeCollection conds = new DBOperativeCollection();
 							
-				// On "Update", m_ParentKey is the right's own ID, so this duplicate check matches
-				// against that number rather than the owning group.
+				// On "Update", m_ParentKey is the right's own ID, so the duplicate check matches
+				// against the right's owning group instead.
 				conds.Add(
 					new IDOperativeByCommonID(
 							"Core.AccessControl",
 							"AccessItem.AccessGroup.AccessGroupKey",
 							ComparisonOperator.Equal,
-							Int32.Parse(m_ParentKey)
+							actionType.Equals("Update") ? m.AccessGroup.AccessGroupKey : Int32.Parse(m_ParentKey)
 							)
 						);
 						
@@ -264,8 +264,9 @@ namespace Welririx.Core.AccessControl
 						);
 							
 				res=accessRight.Load(conds);
-				//If found same Right, give out error
-				if (res.IsSuccess  && !res.IsNoDataFound)
+				if (res.HasFailed) { OpenErrorBox(res); return; }
+				//If found same Right other than this one, give out error
+				if (res.IsSuccess  && !res.IsNoDataFound && ((IAccessItem)accessRight[0]).AccessId != m.AccessId)
 					create=false;
 							
 				if (create)

@@ -98,8 +98,8 @@ namespace Welririx.Core.AccessControl
 			int role1Key = Core.Converter.CastToInt(this.GetControlValContaining<string>(CompareAccessRolesApplet.Role1DropDownId));
 			int role2Key = Core.Converter.CastToInt(this.GetControlValContaining<string>(CompareAccessRolesApplet.Role2DropDownId));
 
-			// GetRoleName asserts on the load result, so an empty selection such as key 0 fails
-			// here, before the differences are loaded.
+			// GetRoleName asserts on the load result; an empty selection (key 0) finds no role,
+			// which is no failure.
 			this.RenameAndDisplayColumns(role1Key, role2Key);
 
 			IAccessRole role1 = GetRole(role1Key);
@@ -183,8 +183,8 @@ namespace Welririx.Core.AccessControl
 			{
 				RenameColumn("InRole1", "Role 1");
 				RenameColumn("InRole2", "Role 2");
-				hideInRole1 = true;
-				hideInRole2 = true;
+				hideInRole1 = false;
+				hideInRole2 = false;
 			}
 
 			ChangeColumnVisibility("InRole1", !hideInRole1);

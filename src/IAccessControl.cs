@@ -125,6 +125,7 @@ namespace Welririx.Core.AccessControl
 	public interface IAccessItemCollection
 	{
 		Result Load(DBOperativeCollection criteria);
+		object this[int index] { get; }
 		Result GetallAccessItems(Provider provider, out ArrayList items);
 		Result GetAccessItemsByParentKey(Provider provider, DBOperativeCollection criteria, ref ArrayList accessIds);
 	}
@@ -156,6 +157,7 @@ namespace Welririx.Core.AccessControl
 		int AccessGroupParent { set; }
 		Result Load();
 		Result Load(DBOperativeCollection criteria);
+		object this[int index] { get; }
 		Result GetallAccessGroups(Provider provider, ref Hashtable groups);
 		Result GetallAccessGroups(Provider provider, out ArrayList groups);
 		Provider GetProvider();

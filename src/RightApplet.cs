@@ -521,6 +521,8 @@ namespace Welririx.Core.AccessControl
                                     SetValidationMessage("ebHiVer",sMsg);
                                 else
                                     OpenErrorBox(result);
+
+                                bValid = false;
                             }
                         }
                     }
@@ -709,7 +711,7 @@ namespace Welririx.Core.AccessControl
                 {
                     // Ids are deleted in chunks of at most 500 so the IN list stays bounded. For
                     // example, 1234 ids give chunks of 500, 500 and 234. A failed chunk does not
-                    // stop the loop; a later success overwrites the failure in result.
+                    // stop the loop, and its failure stays in result.
                     for (int i = 0; i < myItemList.Count; )
                     {
                         ArrayList arList = new ArrayList();
@@ -728,7 +730,7 @@ namespace Welririx.Core.AccessControl
                         myCriterias.Add(new IDOperativeByCommonID("Core.AccessControl", "RoleRight.AccessId.AccessId", ComparisonOperator.EIN, arList));
 
                         IRoleRightCollection myRoleRightColl = (IRoleRightCollection)NewComponent("Welririx.Core.AccessControl.RoleRightCollection", CurrentUser);
-                        result = myRoleRightColl.DeleteRoleRights(myRoleRightColl.GetProvider(), myCriterias);
+                        result += myRoleRightColl.DeleteRoleRights(myRoleRightColl.GetProvider(), myCriterias);
                     }
 
                     if (result.IsSuccess)
@@ -832,6 +834,8 @@ namespace Welririx.Core.AccessControl
                 else 
                 {
                     result = result + oRoleRightCollection.RollBackTransaction();
+                    // permissionList was changed above; it mirrors the stored rights again
+                    result += oRoleRightCollection.GetRoleRights(oRoleRightCollection.GetProvider(), int.Parse(roleNode), ref permissionList);
                 }
             }
 

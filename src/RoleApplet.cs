@@ -49,6 +49,8 @@ namespace Welririx.Core.AccessControl
 					string roleName = AccessRole.RoleName;
 					string roleDesc = AccessRole.RoleDescription;
 				}
+				else
+					return res;
 				
 				Welririx.Core.ServerApplication.Strings.LoadLocalString(ref sTitle, this, "UpdateRole");
 				// The update dialog is 256 high and the add dialog 336; the same page is used for

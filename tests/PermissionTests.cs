@@ -94,12 +94,17 @@ namespace AccessControl.Tests
 			b.Set("ebSource", "12").Click("OK");
 			Assert.Equal("Copy|Y|12|Edit orders,View orders", site.Scalar("SELECT g.AccessGroupName || '|' || g.IsVirtual || '|' || g.SourceGroupKey || '|' || (SELECT group_concat(AccessName) FROM (SELECT AccessName FROM AccessItem WHERE AccessGroupKey = g.AccessGroupKey AND GroupPermission = 'N' ORDER BY AccessName)) FROM AccessGroup g WHERE AccessGroupName = 'Copy'"));
 
-			b.Menu(Tree, "100000", "Rename Group").Set("groupName", "Invoices").Click("OK");
+			b.Menu(Tree, "100000", "Rename Group");
+			site.Open("RightApplet").Menu(Tree, "Root", "Create Access Group");
+			b.Set("groupName", "Invoices").Click("OK");
 			Assert.Contains("Invoices (100000)", b.Children("Root"));
 			Assert.Equal("Invoices", site.Scalar("SELECT AccessName FROM AccessItem WHERE AccessId = 100000"));
-			b.Menu(Tree, "1", "Rename Group");
+			b.Menu(Tree, "100000", "Rename Group").Set("groupName", "Copy").Click("OK");
+			Assert.Equal("This parent already has a group with that name.", b.Validation("groupName"));
+			b.Click("Cancel").Menu(Tree, "1", "Rename Group");
 			Assert.Contains("name=\"groupName\" id=\"groupName\" value=\"System\" disabled", b.Html);
-			b.Click("Cancel");
+			b.Click("OK");
+			Assert.EndsWith("AccessRight.aspx", b.Url.Split('?')[0]);
 
 			Assert.DoesNotContain(Tree + "|menu|11|3", b.Html);
 			b.Menu(Tree, "100000", "Create Access Group").Set("groupName", "Sub").Click("OK").Node(Tree, "100000", "expand");
@@ -125,9 +130,12 @@ namespace AccessControl.Tests
 			b.Menu(Tree, "100000_accid", "Rename Permission").Set("AccessName", "Plans").Click("OK");
 			Assert.Contains("Plans(100000)", b.Children("11"));
 			Assert.DoesNotContain("Forecasts(100000)", b.Children("11"));
-			b.Menu(Tree, "13_accid", "Rename Permission");
+			b.Menu(Tree, "100000_accid", "Rename Permission").Set("AccessName", "Reports").Click("OK");
+			Assert.Equal("This group already has a permission with that name.", b.Validation("AccessName"));
+			b.Click("Cancel").Menu(Tree, "13_accid", "Rename Permission");
 			Assert.Contains("value=\"Reports\" disabled", b.Html);
-			b.Click("Cancel");
+			b.Click("OK");
+			Assert.EndsWith("AccessRight.aspx", b.Url.Split('?')[0]);
 
 			Assert.DoesNotContain(Tree + "|menu|13_accid|1", b.Html);
 			b.Menu(Tree, "100000_accid", "Delete Permission");

@@ -87,7 +87,9 @@ namespace AccessControl.Tests
 			b.Node("Tree2", "Root").Click("Delete", "RoleList|delete|1001");
 			Assert.Equal(new[] { "This role has sub-roles; delete them first." }, b.Messages);
 			b.Node("Tree2", "1004", "expand").Node("Tree2", "Users_1004").Click("Delete", "button2");
-			Assert.Equal(new[] { "Users, Permissions and Filters can't be deleted; select a role." }, b.Messages);
+			Assert.Equal(new[] { "Root, Users, Permissions and Filters can't be deleted; select a role." }, b.Messages);
+			b.Node("Tree2", "Root").Click("Delete", "button2");
+			Assert.Equal(new[] { "Root, Users, Permissions and Filters can't be deleted; select a role." }, b.Messages);
 			Assert.Equal("5", site.Scalar("SELECT COUNT(*) FROM AccessRole"));
 		}
 
