@@ -86,7 +86,7 @@ namespace Welririx.Core.AccessControl
 			licensesTable.Columns.Add("licNumber");
 			licensesTable.Columns.Add("licUsed");
 			licensesTable.Columns.Add("licFree");
-			licensesTable.Columns.Add("licKey");
+			licensesTable.Columns.Add("licKey", typeof(int));
 
 			// Licences held by the current user, keyed by licence key; each value is read as an
 			// ILicenseStructure below.
@@ -117,9 +117,9 @@ namespace Welririx.Core.AccessControl
 					int licFree=0;
 
 
-					result=userLicenses.NumberOfaUserLicense(CurrentUser.GetProvider(),licKey_,ref licUsed);
+					Welririx.Core.Result usedResult=userLicenses.NumberOfaUserLicense(CurrentUser.GetProvider(),licKey_,ref licUsed);
 					
-					if(result.IsSuccess)
+					if(usedResult.IsSuccess)
 					{	
 						// Free is bought minus used, e.g. 10 bought and 7 used gives 3 free; a
 						// licence whose used count cannot be read gets no row.
@@ -210,7 +210,8 @@ namespace Welririx.Core.AccessControl
 				if (result.IsSuccess && bAlreadyExistLic==false)
 				{
 					result = this.CurrentUser.GetProvider().Commit();
-					CloseUserWin();
+					if (result.IsSuccess)
+						CloseUserWin();
 				}
 				else
 					this.CurrentUser.GetProvider().Rollback();

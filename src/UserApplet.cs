@@ -280,6 +280,8 @@ namespace Welririx.Core.AccessControl
                         {
                             CurrentUser.GetProvider().Rollback();
                         }
+                        if (res.HasFailed)
+                            OpenMessageBox(res.Description);
                     }
                     else
                     {

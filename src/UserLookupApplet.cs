@@ -72,7 +72,8 @@ namespace Welririx.Core.AccessControl
 			if(res.IsSuccess)
 			{
 				res = userToDelete.CommitTransaction();
-				OpenMessageBox("User deleted successfully");
+				if(res.IsSuccess)
+					OpenMessageBox("User deleted successfully");
 			}
 			else
 			{

@@ -91,7 +91,7 @@ namespace Welririx.Core.AccessControl
 					dt.Columns.Add("licNumber");
 					dt.Columns.Add("licUsed");
 					dt.Columns.Add("licFree");
-					dt.Columns.Add("licKey");
+					dt.Columns.Add("licKey", typeof(int));
 					Hashtable myHash = CurrentUser.GetUserLicList();
 					
 					foreach (DictionaryEntry myEntry in myHash)
@@ -104,8 +104,8 @@ namespace Welririx.Core.AccessControl
 						int number = 0;
 						int free = 0;
 						// If the used count cannot be read, the licence is left out of the grid.
-						result = UserLicColl.NumberOfaUserLicense(UserLicColl.GetProvider(), licKey, ref number);
-						if (result.IsSuccess)
+						Result numberResult = UserLicColl.NumberOfaUserLicense(UserLicColl.GetProvider(), licKey, ref number);
+						if (numberResult.IsSuccess)
 						{
 							// Free seats are total minus assigned, e.g. 10 licences with 7 used
 							// gives 3 free.
@@ -432,8 +432,9 @@ namespace Welririx.Core.AccessControl
 							grpName = null;
 							GetAccessGroupName(myItem.AccessGroup, out grpName);
 							// Removes the final "->"; if the item's group is itself the root,
-							// grpName stays null and this throws.
-							grpName = grpName.Remove(grpName.Length-2,2);
+							// grpName stays null and the group is left blank.
+							if (grpName != null)
+								grpName = grpName.Remove(grpName.Length-2,2);
 							dt.Rows.Add(new object[]{myItem.AccessId.ToString(),myName,grpName});
 				
 						}
@@ -604,7 +605,8 @@ namespace Welririx.Core.AccessControl
 				result = AccessUser.CommitTransaction("SaveUserLics");
 				// The window closes only after a successful commit; on failure the wizard stays on
 				// the licence page.
-				CloseUserWin();
+				if (result.IsSuccess)
+					CloseUserWin();
 			}
 			if (result.HasFailed)
 			{

@@ -158,14 +158,14 @@ namespace AccessControl.Tests
 		public void CreateANewUser()
 		{
 			var site = Users();
-			site.Sql("INSERT INTO AccessGroup (AccessGroupKey, AccessGroupName, ParentKey) VALUES (11,'Sales',999); INSERT INTO AccessItem (AccessId, AccessName, AccessGroupKey) VALUES (10,'View orders',11); INSERT INTO RoleRight (RoleKey, AccessId) VALUES (1003,10);");
+			site.Sql("INSERT INTO AccessGroup (AccessGroupKey, AccessGroupName, ParentKey) VALUES (11,'Sales',999); INSERT INTO AccessItem (AccessId, AccessName, AccessGroupKey) VALUES (10,'View orders',11),(12,'Sign in',999); INSERT INTO RoleRight (RoleKey, AccessId) VALUES (1003,10),(1003,12);");
 			var b = Wizard(site).Set("Employee", "E3").Set("UserName", "dan").Set("AuthCode", "secret1").Set("ebConfirm", "secret1").Click("Next");
 			Assert.EndsWith("UserToRoles.aspx", b.Url.Split('?')[0]);
 			b.Node("RoleTree", "Root", "expand");
 			Assert.Equal(new[] { "A", "B" }, b.Children("Root").OrderBy(n => n));
 			Assert.Equal(new[] { "A1", "A2" }, b.Children("1001").OrderBy(n => n));
 			b.Node("RoleTree", "1003");
-			Assert.Equal(new[] { "10", "View orders", "Sales" }, b.Rows("PermissionList").Single());
+			Assert.Equal(new[] { "10|View orders|Sales", "12|Sign in|" }, b.Rows("PermissionList").Select(r => string.Join("|", r)));
 			b.Click("Previous");
 			Assert.EndsWith("UserInfo.aspx", b.Url.Split('?')[0]);
 			Assert.Contains("value=\"dan\"", b.Html);
