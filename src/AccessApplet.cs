@@ -46,12 +46,10 @@ namespace Welririx.Core.AccessControl
             result = GetChildrenNodes(root, false);
             //Check if the current user is the administrator
             if (!CurrentUser.RoleAdministrator) {					//if not the administrator, the grid's read only
-                //startblock ClearRoleListState
                 Grid RoleList = (Grid)FindControl("RoleList");
                 RoleList.CanAdd = false;
                 RoleList.CanDelete = false;
                 RoleList.CanEdit = false;
-                //endblock ClearRoleListState
             }
             
             //Get the roles in the root group

@@ -29,7 +29,7 @@ namespace Welririx.Core.AccessControl
 		{
 		}
 
-		#region Web KeyInfo Generated Code
+		#region Web Form Designer generated code
 		/// <summary>
 		/// InitializeComponent runs before base.OnInit so the Load handler is wired before the base
 		/// page raises Load.

@@ -26,7 +26,7 @@ namespace Welririx.Core.AccessControl
 		{
 		}
 
-		#region Web KeyInfo Generated Code
+		#region Web Form Designer generated code
 		/// <summary>
 		/// InitializeComponent runs before base.OnInit so the header settings and the Load handler
 		/// are in place first.

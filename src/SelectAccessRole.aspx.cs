@@ -32,7 +32,7 @@ namespace Welririx.Core.AccessControl
 		{
 		}
 
-		#region Web KeyInfo Generated Code
+		#region Web Form Designer generated code
 		/// <summary>
 		/// InitializeComponent runs before base.OnInit so the title and the Load handler are set
 		/// first.

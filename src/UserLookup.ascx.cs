@@ -9,7 +9,7 @@ using Welririx.UI.Web;
 namespace Welririx.Core.AccessControl
 {
     /// <summary>
-    ///		Summary description for UserLookup_.
+    ///		Summary description for UserLookup.
     /// </summary>
     public abstract class UserLookup : System.Web.UI.UserControl
     {

@@ -21,7 +21,7 @@ namespace Welririx.Core.AccessControl
 
         private const string AccessUserList = "AccessUser";
 
-        #region IVuipCustomCRUD Implementation
+        #region Main BusObjPageCollection
         /// <summary>
         /// Binds UserLookup.ascx to the AccessUser component list entry that SetDefaultValues
         /// registers.
