@@ -593,9 +593,9 @@ namespace Welririx.Core.AccessControl
 					IAccessUser _AccessUser=NewComponent<IAccessUser>();
 					_AccessUser.UserKey=userKey;
 					_NewRoleUser.User=_AccessUser;
-					IAccessRole _AssessRole=NewComponent<IAccessRole>();
-					_AssessRole.RoleKey=myKey;
-					_NewRoleUser.Role=_AssessRole;
+					IAccessRole _AccessRole=NewComponent<IAccessRole>();
+					_AccessRole.RoleKey=myKey;
+					_NewRoleUser.Role=_AccessRole;
 					result = _NewRoleUser.Add();	//then add role and user into the rolemappings table.
 					if(! result.IsSuccess) {
 						break;

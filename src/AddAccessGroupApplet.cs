@@ -309,7 +309,7 @@ namespace Welririx.Core.AccessControl
 
 			IAccessGroup m = (IAccessGroup)CompList.GetByID("aGroup");
 
-			string naviURL = "";
+			string versionMsg = "";
 			bool valid = true;
 
 			if (ValidatePageControls())
@@ -338,13 +338,13 @@ namespace Welririx.Core.AccessControl
 								// blocks the save.
 								if(res.Code == 2005)
 								{
-									naviURL = string.Format("Invalid value for {0}.",lo.PrettyName);
+									versionMsg = string.Format("Invalid value for {0}.",lo.PrettyName);
 									if (ServerApplication.Strings != null)
-										res = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", lo.PrettyName, dLo);
+										res = ServerApplication.Strings.LoadLocalString(ref versionMsg, null, "InvalidValue", lo.PrettyName, dLo);
 										
 									if (res.IsSuccess)
 									{
-										SetValidationMessage("ebLoVer",naviURL);
+										SetValidationMessage("ebLoVer",versionMsg);
 										valid = false;
 									}
                                     
@@ -358,13 +358,13 @@ namespace Welririx.Core.AccessControl
 								res = hi.CheckInDatabase();
 								if(res.Code == 2005)
 								{
-									naviURL = string.Format("Invalid value for {0}.",hi.PrettyName);
+									versionMsg = string.Format("Invalid value for {0}.",hi.PrettyName);
 									if (ServerApplication.Strings != null)
-										res = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", hi.PrettyName, dHi);
+										res = ServerApplication.Strings.LoadLocalString(ref versionMsg, null, "InvalidValue", hi.PrettyName, dHi);
 										
 									if (res.IsSuccess)
 									{
-										SetValidationMessage("ebHiVer",naviURL);
+										SetValidationMessage("ebHiVer",versionMsg);
 										valid = false;
 									}
                                     

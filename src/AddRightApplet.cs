@@ -165,7 +165,7 @@ namespace Welririx.Core.AccessControl
 
 			string msg = "";
 			Result res = Result.Success;
-			string naviURL = "";
+			string versionMsg = "";
 			
 			// If we are in HITS
 			if(CurrentUser.HasLicense("HITS"))
@@ -191,13 +191,13 @@ namespace Welririx.Core.AccessControl
 							if(res.Code == 2005)
 							{
 								Result fres = Result.Success;
-								naviURL = string.Format("Invalid value for {0}.",lo.PrettyName);
+								versionMsg = string.Format("Invalid value for {0}.",lo.PrettyName);
 								if (ServerApplication.Strings != null)
-									fres = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", lo.PrettyName, dLo);
+									fres = ServerApplication.Strings.LoadLocalString(ref versionMsg, null, "InvalidValue", lo.PrettyName, dLo);
 										
 								if (fres.IsSuccess)
 								{
-									SetValidationMessage("ebLoVer",naviURL);
+									SetValidationMessage("ebLoVer",versionMsg);
 								}
 								else
 								{
@@ -214,13 +214,13 @@ namespace Welririx.Core.AccessControl
 							res = hi.CheckInDatabase();
 							if(res.Code == 2005)
 							{
-								naviURL = string.Format("Invalid value for {0}.",hi.PrettyName);
+								versionMsg = string.Format("Invalid value for {0}.",hi.PrettyName);
 								if (ServerApplication.Strings != null)
-									fres = ServerApplication.Strings.LoadLocalString(ref naviURL, null, "InvalidValue", hi.PrettyName, dHi);
+									fres = ServerApplication.Strings.LoadLocalString(ref versionMsg, null, "InvalidValue", hi.PrettyName, dHi);
 										
 								if (fres.IsSuccess)
 								{
-									SetValidationMessage("ebHiVer",naviURL);
+									SetValidationMessage("ebHiVer",versionMsg);
 								}
 								else
 								{

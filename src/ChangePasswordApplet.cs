@@ -300,41 +300,41 @@ namespace Welririx.Core.AccessControl
 						}
 						else
 						{
-							string sMessage = null;
+							string localeStringId = null;
 							// Maps complexity failure codes to localized message keys. An unmapped
 							// code shows no message and leaves iResult as a failure.
 							switch (iResult.Code)
 							{
 								case 1177005:
-									sMessage = "PasswordNotMixedCase";
+									localeStringId = "PasswordNotMixedCase";
 									break;
 								case 1177006:
-									sMessage = "PasswordTooShort";
+									localeStringId = "PasswordTooShort";
 									break;
 								case 1177007:
-									sMessage = "PasswordNoSpecialCharacter";
+									localeStringId = "PasswordNoSpecialCharacter";
 									break;
 								case 1177008:
-									sMessage = "PasswordNoNumeric";
+									localeStringId = "PasswordNoNumeric";
 									break;
 								case 1177009:
-									sMessage = "PasswordNotUnique";
+									localeStringId = "PasswordNotUnique";
 									break;
 								default:
 									break;
 							}
 							
-							if (sMessage != null)
+							if (localeStringId != null)
 							{
-                                if (sMessage == "PasswordTooShort")
+                                if (localeStringId == "PasswordTooShort")
                                 {
                                     // The too-short message receives the configured minimum length
                                     // as its format argument.
-                                    strError = ServerApplication.Strings.LoadLocalString(sMessage, this, ServerApplication.SysConfig.PasswordMinimumLength.ToString());
+                                    strError = ServerApplication.Strings.LoadLocalString(localeStringId, this, ServerApplication.SysConfig.PasswordMinimumLength.ToString());
                                 }
                                 else
                                 {
-                                    ServerApplication.Strings.LoadLocalString(ref strError, this, sMessage);
+                                    ServerApplication.Strings.LoadLocalString(ref strError, this, localeStringId);
                                 }
 								SetValidationMessage("ebPassword", strError);
 								// After the message is shown the result is reset to success, so

@@ -155,40 +155,40 @@ namespace Welririx.Core.AccessControl
 			string role1Name = GetRoleName(role1Key);
 			string role2Name = GetRoleName(role2Key);
 
-			bool hideInRole1 = false,
-				 hideInRole2 = false;
+			bool showInRole1 = false,
+				 showInRole2 = false;
 
-			// The hide flags are inverted below, so for keys above 1 the column is marked visible
-			// (HideAlways false). Keys 1 and below get a generic title.
+			// A role with a key above 1 shows its column under its name; keys 1 and below get a
+			// generic title and a hidden column.
 			if (role1Key > 1 && role2Key > 1)
 			{
 				RenameColumn("InRole1", role1Name);
 				RenameColumn("InRole2", role2Name);
-				hideInRole1 = true;
-				hideInRole2 = true;
+				showInRole1 = true;
+				showInRole2 = true;
 			}
 			else if (role1Key > 1 && role2Key <= 1)
 			{
 				RenameColumn("InRole1", role1Name);
 				RenameColumn("InRole2", "Role 2");
-				hideInRole1 = true;
+				showInRole1 = true;
 			}
 			else if (role1Key <= 1 && role2Key > 1)
 			{
 				RenameColumn("InRole1", "Role 1");
 				RenameColumn("InRole2", role2Name);
-				hideInRole2 = true;
+				showInRole2 = true;
 			}
 			else if (role1Key <= 1 && role2Key <= 1)
 			{
 				RenameColumn("InRole1", "Role 1");
 				RenameColumn("InRole2", "Role 2");
-				hideInRole1 = false;
-				hideInRole2 = false;
+				showInRole1 = false;
+				showInRole2 = false;
 			}
 
-			ChangeColumnVisibility("InRole1", !hideInRole1);
-			ChangeColumnVisibility("InRole2", !hideInRole2);
+			ChangeColumnVisibility("InRole1", !showInRole1);
+			ChangeColumnVisibility("InRole2", !showInRole2);
 		}
 
 		private void RenameColumn(string columnId, string newName)
@@ -203,8 +203,7 @@ namespace Welririx.Core.AccessControl
 		}
 
 		/// <summary>
-		/// The parameter named "hide" is assigned to HideAlways, and callers pass it the negation
-		/// of their hide flag.
+		/// Sets the column's HideAlways to hide.
 		/// </summary>
 		private void ChangeColumnVisibility(string columnId, bool hide)
 		{

@@ -299,7 +299,7 @@ namespace Welririx.Core.AccessControl
         {
             Result result = Result.Success;
 
-			string sNewRight = "";
+			string sNewGroup = "";
 			string sNewPermission = "";
 			string sRenameGroup = "";
 			string sDeleteGroup = "";
@@ -390,21 +390,21 @@ namespace Welririx.Core.AccessControl
 
                     int keyNum2 = oAccessGroup.AccessGroupKey;
                     string displayName = oAccessGroup.AccessGroupName;
-					int count = FindAccessItemForGrp(keyNum2);
-					if (count!=0)
-						displayName = displayName + " (" + count + ")";
+					int itemId = FindAccessItemForGrp(keyNum2);
+					if (itemId!=0)
+						displayName = displayName + " (" + itemId + ")";
 
 					TreeNodeWeb node = new TreeNodeWeb(keyNum2.ToString(),displayName);
 
-					if (count!=0)
+					if (itemId!=0)
 						node.IsThreeStateParent = true;
 
 					// Add popup menu
-					ServerApplication.Strings.LoadLocalString(ref sNewRight,this,"CreateAccessGroup");
+					ServerApplication.Strings.LoadLocalString(ref sNewGroup,this,"CreateAccessGroup");
 					ServerApplication.Strings.LoadLocalString(ref sNewPermission,this,"CreatePermission");
 					ServerApplication.Strings.LoadLocalString(ref sRenameGroup,this,"RenameGroup");
 
-					node.ContextMenu.Add(new MenuCommand(sNewRight,"AddAccessGroup"));
+					node.ContextMenu.Add(new MenuCommand(sNewGroup,"AddAccessGroup"));
 					node.ContextMenu.Add(new MenuCommand(sNewPermission,"AddRight"));
 					node.ContextMenu.Add(new MenuCommand(sRenameGroup,"RenameGroup"));
 
@@ -1095,7 +1095,7 @@ namespace Welririx.Core.AccessControl
 		private Result BuildPemissionTree(int parentNode)
 		{
 			Result result = Result.Success;
-			string sNewRight="";
+			string sNewGroup="";
 			string sNewPermission="";
 			string sRenameGroup="";
 			string sDeleteGroup="";
@@ -1107,7 +1107,7 @@ namespace Welririx.Core.AccessControl
 			// since node stays null only if nothing was added.
 			if (groupTree.Count != 0 || itemTree.Count != 0)
 			{
-				ServerApplication.Strings.LoadLocalString(ref sNewRight,this,"CreateAccessGroup");
+				ServerApplication.Strings.LoadLocalString(ref sNewGroup,this,"CreateAccessGroup");
 				ServerApplication.Strings.LoadLocalString(ref sNewPermission,this,"CreatePermission");
 				ServerApplication.Strings.LoadLocalString(ref sRenameGroup,this,"RenameGroup");
 				ServerApplication.Strings.LoadLocalString(ref sDeleteGroup,this,"DeleteGroup");
@@ -1126,17 +1126,17 @@ namespace Welririx.Core.AccessControl
 							// The number in brackets is the key of the group's displayed item, not
 							// a count. For example, group "Reports" with displayed item 42 shows
 							// as "Reports (42)".
-							int count = FindAccessItemForGrp(keyNum);
-							if (count!=0)
-								displayName = displayName + " (" + count + ")";
+							int itemId = FindAccessItemForGrp(keyNum);
+							if (itemId!=0)
+								displayName = displayName + " (" + itemId + ")";
 
 							node = new TreeNodeWeb(keyNum.ToString(),displayName);
 
-							if (count!=0)
+							if (itemId!=0)
 								node.IsThreeStateParent = true;
 
 							// Add popup menu
-							node.ContextMenu.Add(new MenuCommand(sNewRight,"AddAccessGroup"));
+							node.ContextMenu.Add(new MenuCommand(sNewGroup,"AddAccessGroup"));
 							node.ContextMenu.Add(new MenuCommand(sNewPermission,"AddRight"));
 							node.ContextMenu.Add(new MenuCommand(sRenameGroup,"RenameGroup"));
                             if (ServerApplication.IsAgencyEnancement(keyNum))

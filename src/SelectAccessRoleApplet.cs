@@ -36,9 +36,9 @@ namespace Welririx.Core.AccessControl
 		/// </summary>
 		protected override Result InitialLoad()
 		{
-			AccessApplet aa = new AccessApplet();
-			aa.Context = this.Context;
-			return aa.GetChildrenNodes(SelectAccessRoleApplet.root, false, false);
+			AccessApplet accessApplet = new AccessApplet();
+			accessApplet.Context = this.Context;
+			return accessApplet.GetChildrenNodes(SelectAccessRoleApplet.root, false, false);
 		}
 
 		public Result InitView()
@@ -49,9 +49,9 @@ namespace Welririx.Core.AccessControl
 
 		public Result InitMenu()
 		{
-			AccessApplet aa = new AccessApplet();
-			aa.Context = this.Context;
-			return aa.InitMenu(false);
+			AccessApplet accessApplet = new AccessApplet();
+			accessApplet.Context = this.Context;
+			return accessApplet.InitMenu(false);
 		}
 
 		/// <summary>

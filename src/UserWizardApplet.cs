@@ -149,7 +149,7 @@ namespace Welririx.Core.AccessControl
 			if (ValidatePageControls())
 			{
 				string strMsg = "";
-				IAccessUser RepCrtUser = (IAccessUser)CompList.GetByID("AccessUser");
+				IAccessUser AccessUser = (IAccessUser)CompList.GetByID("AccessUser");
 				string strAuthCode = (string)GetControlValue("AuthCode");
 				string strAuthCodeConfirm = (string)GetControlValue("ebConfirm");// get the confirm password.
 				
@@ -160,7 +160,7 @@ namespace Welririx.Core.AccessControl
 				}
 				else 
 				{				
-					result = RepCrtUser.ValidatePasswordComplexity(strAuthCode);
+					result = AccessUser.ValidatePasswordComplexity(strAuthCode);
 					if (result.IsSuccess)
 					{							
 						// The password is kept in page state until SaveUserLics stores it;
@@ -170,9 +170,9 @@ namespace Welririx.Core.AccessControl
 						m_Info[0] = "AddUser";
 						// The current key is recorded before moving on so the roles page can tell
 						// a new user (0) from an existing one.
-						m_Info[1] = RepCrtUser.UserKey.ToString();							
+						m_Info[1] = AccessUser.UserKey.ToString();							
 						IAccessUser prevUser = (IAccessUser)NewComponent("Welririx.Core.AccessControl.AccessUser", CurrentUser);
-						prevUser.UserName = RepCrtUser.UserName;//this is a key with ID property
+						prevUser.UserName = AccessUser.UserName;//this is a key with ID property
 						result = prevUser.LoadByID();
 						if (result.IsSuccess)
 						{
