@@ -34,8 +34,6 @@ namespace Welririx.Core.AccessControl
         //Overrides the need to navigate before using the applet
         public override Result InitView()
         {
-            var versionNumLow = Welririx.Core.ServerApplication.SysConfig.LowAccessVersion;
-            var versionNumHigh = Welririx.Core.ServerApplication.SysConfig.HighAccessVersion;
             return SetViewPage(PagePath + "/AccessRole.aspx");
         }
         //Called by the applet framework and used to initialise the screen.
@@ -296,7 +294,7 @@ namespace Welririx.Core.AccessControl
             //sub-role
             IAccessUser _CurUser=CurrentUser;
             ISubRoleCollection SubRoleColl=(ISubRoleCollection)NewComponent("Welririx.Core.AccessControl.SubRoleCollection",_CurUser);
-            ((ISubRoleCollectionBase)SubRoleColl).RoleParent=parentNode;
+            SubRoleColl.RoleParent=parentNode;
             result = SubRoleColl.Load();
             if(result.IsSuccess)
             {
@@ -473,7 +471,7 @@ namespace Welririx.Core.AccessControl
             }
             catch (Exception e)
             {
-                string[] _myParams = { e.Message.ToString() };
+                string[] _myParams = { e.Message };
                 Strings.LoadLocalString(ref _tmpstr, this, "CheckDB", _myParams);
                 OpenMessageBox(_tmpstr);
             }
@@ -528,7 +526,7 @@ namespace Welririx.Core.AccessControl
             }
             catch (Exception e)
             {
-                string[] _myParams = { e.Message.ToString() };
+                string[] _myParams = { e.Message };
                 Strings.LoadLocalString(ref _tmpstr, this, "CheckDB", _myParams);
                 OpenMessageBox(_tmpstr);
             }
@@ -552,7 +550,7 @@ namespace Welririx.Core.AccessControl
             //get the roles of current node
             IAccessUser _CurUser=CurrentUser;
             ISubRoleCollection SubRoleColl=(ISubRoleCollection)NewComponent("Welririx.Core.AccessControl.SubRoleCollection",_CurUser);
-            ((ISubRoleCollectionBase)SubRoleColl).RoleParent=myKey;
+            SubRoleColl.RoleParent=myKey;
             result += SubRoleColl.Load();
             if(SubRoleColl.Count==0) 
             {
@@ -794,7 +792,7 @@ namespace Welririx.Core.AccessControl
                                     int _count=_roleusers.Count-1;                                    
                                     for(int i=_count;i>=0;i--) 
                                     {
-                                        IRoleUser _roleuser=(IRoleUser)(((IRoleUserCollection)_roleusers))[i];
+                                        IRoleUser _roleuser=(IRoleUser)_roleusers[i];
                                         result = _roleuser.Delete();	// delete the users in the role
                                         if(result.HasFailed) {
                                             result += _DeleteSubRole.RollBackTransaction();
@@ -812,7 +810,7 @@ namespace Welririx.Core.AccessControl
                                             int _count2=_roleRights.Count-1;                                            
                                             for (int i=_count2;i>=0;i--) 
                                             {
-                                                IRoleRight _roleRight=(IRoleRight)(((IRoleRightCollection)_roleRights))[i];                                            
+                                                IRoleRight _roleRight=(IRoleRight)_roleRights[i];                                            
                                                 result = _roleRight.Delete();	// delete the rights in the role
                                                 if(result.HasFailed) {
                                                     result += _DeleteSubRole.RollBackTransaction();
@@ -1096,7 +1094,7 @@ namespace Welririx.Core.AccessControl
                                 int _count=_roleusers.Count-1;                                
                                 for(int i=_count;i>=0;i--) 
                                 {
-                                    IRoleUser _roleuser=(IRoleUser)(((IRoleUserCollection)_roleusers))[i];
+                                    IRoleUser _roleuser=(IRoleUser)_roleusers[i];
                                     result = _roleuser.Delete();	// delete the users in the role
                                     if(result.HasFailed) 
                                     {
@@ -1116,7 +1114,7 @@ namespace Welririx.Core.AccessControl
                                         int _count2=_roleRights.Count-1;                                        
                                         for (int i=_count2;i>=0;i--) 
                                         {
-                                            IRoleRight _roleRight=(IRoleRight)(((IRoleRightCollection)_roleRights))[i];                                            
+                                            IRoleRight _roleRight=(IRoleRight)_roleRights[i];                                            
                                             result = _roleRight.Delete();	// delete the rights in the role
                                             if(result.HasFailed) 
                                             {

@@ -232,7 +232,7 @@ namespace Welririx.Core.AccessControl
 				res = m.LoadByKey();
 
 				if(res.IsSuccess && res.IsNoDataFound)
-					res = new Result(m, 1, ResultSeverity.Error, "Invalid Source Group Key.");
+					res = new Result(m, AccessGroupAppletError.INVALIDSOURCEGROUP, ResultSeverity.Error, AccessGroupAppletErrorMsg.INVALIDSOURCEGROUP);
 			}
 
 			return res;

@@ -184,7 +184,7 @@ namespace Welririx.Core.AccessControl
 					}
 					else
 					{
-						user = (IAccessUser)this.CompList.GetByID("aUser");;
+						user = (IAccessUser)this.CompList.GetByID("aUser");
 						user.Clear();
 						user.UserName = strUsername;
 						iResult = user.LoadByID();
@@ -248,7 +248,7 @@ namespace Welririx.Core.AccessControl
 					}
 					else
 					{
-						user = (IAccessUser)this.CompList.GetByID("aUser");;
+						user = (IAccessUser)this.CompList.GetByID("aUser");
 						user.Clear();
 						user.UserName = strUsername;
 						iResult = user.LoadByID();

@@ -45,11 +45,7 @@ namespace Welririx.Core.AccessControl
                 AccessRole.RoleKey = int.Parse(roleNode);
 				Result res = AccessRole.Load();
 
-				if(res.IsSuccess)	{
-					string roleName = AccessRole.RoleName;
-					string roleDesc = AccessRole.RoleDescription;
-				}
-				else
+				if(!res.IsSuccess)
 					return res;
 				
 				Welririx.Core.ServerApplication.Strings.LoadLocalString(ref sTitle, this, "UpdateRole");
@@ -134,7 +130,6 @@ namespace Welririx.Core.AccessControl
                         Welririx.Core.AccessControl.ISubRole subRole = (Welririx.Core.AccessControl.ISubRole) NewComponent("Welririx.Core.AccessControl.SubRole", CurrentUser);
                         // roleNode holds the parent key here, so it must be numeric.
                         subRole.RoleParent.RoleKey = int.Parse(roleNode);
-                        subRole.RoleParent = subRole.RoleParent;
                         subRole.Role = AccessRole;
                         res = subRole.Add();
                     }

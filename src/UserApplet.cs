@@ -58,7 +58,7 @@ namespace Welririx.Core.AccessControl
 			{
 				CheckBox adm = (CheckBox) this.FindControl("admin");
 				if(adm != null)
-					adm.DisabledCanEdit = CurrentUser.RoleAdministrator ? true : false;
+					adm.DisabledCanEdit = CurrentUser.RoleAdministrator;
 
 				IAccessUser user = (IAccessUser) CompList.GetByID(AccessUserList);
 				// m_ParentKey must be numeric here or int.Parse throws.
@@ -155,7 +155,7 @@ namespace Welririx.Core.AccessControl
 
             // Before saving, look up the entered user name. If it belongs to a different user key,
             // show a duplicate-name message and do not save.
-            IAccessUser AccessUser = (IAccessUser) CompList.GetById<IAccessUser>(AccessUserList);
+            IAccessUser AccessUser = CompList.GetById<IAccessUser>(AccessUserList);
 
             IAccessUser user2 = NewComponent<IAccessUser>();
             user2.UserName = AccessUser.UserName;

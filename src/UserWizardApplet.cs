@@ -290,7 +290,7 @@ namespace Welririx.Core.AccessControl
 			}
 			catch(Exception err)
 			{
-				string[] myIntStr= {err.Message.ToString()};
+				string[] myIntStr= {err.Message};
 				Strings.LoadLocalString(ref strMsg, this, "CheckDBUser", myIntStr);
 				OpenMessageBox(strMsg);
 				return result;
@@ -330,7 +330,6 @@ namespace Welririx.Core.AccessControl
 		public Hashtable  FindAllRoles(int myRoleKey)
 		{
 			Hashtable myRoleArray = new Hashtable();
-			IAccessUser CurrentUser= this.CurrentUser;
 				
 			ISubRoleCollection mySubRoleColl =(ISubRoleCollection) NewComponent("Welririx.Core.AccessControl.SubRoleCollection", CurrentUser);
 			mySubRoleColl.RoleParent = myRoleKey;
@@ -414,14 +413,12 @@ namespace Welririx.Core.AccessControl
 				dt.Columns.Add("gridid");
 				dt.Columns.Add("gridname");
 				dt.Columns.Add("gridgroup");
-				IAccessUser CurrentUser = this.CurrentUser;
 				
 				IRoleRightCollection myRoleRightColl = (IRoleRightCollection) NewComponent("Welririx.Core.AccessControl.RoleRightCollection", CurrentUser);	
 				myRoleRightColl.Role = myRoleKey;
 				Result result = myRoleRightColl.Load();
 				if (result.IsSuccess)
 				{
-					int myGridCount = myRoleRightColl.Count;
 					string grpName;
 					foreach (IRoleRight myRoleRight in myRoleRightColl)
 					{
@@ -462,7 +459,6 @@ namespace Welririx.Core.AccessControl
 			Result result = Result.Success;
 			//after collecting, goto next page for confirm		
 			TreeSelectionState myCheckedNodes = GetControlValue("RoleTree") as TreeSelectionState;
-			IAccessUser CurrentUser = this.CurrentUser;
 			IRoleUserCollection allCollectedRoles = (IRoleUserCollection) CompList.GetByID("RoleUsers");
 			// Cleared first so returning to this page and saving again does not accumulate
 			// duplicate role rows.
@@ -536,7 +532,7 @@ namespace Welririx.Core.AccessControl
 			IAccessUser AccessUser = (IAccessUser)CompList.GetByID("AccessUser");
 			// The password saved by UpdateAUser is read back from page state; ToString is called
 			// on the stored object.
-			string passWord = ((object)GetStateValue("PASSWORD")).ToString();
+			string passWord = GetStateValue("PASSWORD").ToString();
 			result = AccessUser.BeginTransaction("SaveUserLics");
 			if (result.IsSuccess)
 			{
