@@ -14,7 +14,6 @@ using Welririx.MetaData;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.Core.Security;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
 

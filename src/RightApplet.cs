@@ -9,14 +9,8 @@ using Welririx.Core.Data;
 using Welririx.Core.Business;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Forms;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Services;
-using Welririx.UI.Web.Reports;
-using Welririx.UI.Web.Print;
-using Welririx.UI.Web.Util;
 
-using Welririx.EMS.Common;
 using Welririx.HITS;
 
 namespace Welririx.Core.AccessControl

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using Welririx.Core;
-using Welririx.Data;
 using Welririx.UI.Web;
 using Welririx.Core.Data;
 using Welririx.UI.Web.Events;

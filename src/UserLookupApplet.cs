@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Web;
 using Welririx.Core;
-using Welririx.Data;
 using Welririx.UI.Web;
 using Welririx.Core.Data;
 using Welririx.Search;

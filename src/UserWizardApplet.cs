@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Welririx.Core.ClassXtender;
 using Welririx.Core.ServerApplication;
 using Welririx.Core.License;
 using Welririx.UI.Web;

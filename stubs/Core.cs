@@ -1,5 +1,5 @@
 // Stand-in for the application framework's core types: Result, conversions, stored defaults,
-// the business component base and the namespaces that the module's files only import.
+// the URL helper and the runtime modes.
 using System;
 using System.Collections.Generic;
 
@@ -104,14 +104,3 @@ namespace Welririx.Core.ConfigurationNew.Derived.Welririx8
 		public enum RuntimeModes { Online, Offline }
 	}
 }
-
-// Namespaces that the module's files import without using a type of them.
-namespace Welririx.Core.ClassXtender { class Namespace { } }
-namespace Welririx.Core.Security { class Namespace { } }
-namespace Welririx.Data { class Namespace { } }
-namespace Welririx.EMS.Common { class Namespace { } }
-namespace Welririx.UI.Web.Forms { class Namespace { } }
-namespace Welririx.UI.Web.Print { class Namespace { } }
-namespace Welririx.UI.Web.Reports { class Namespace { } }
-namespace Welririx.UI.Web.Services { class Namespace { } }
-namespace Welririx.UI.Web.Util { class Namespace { } }
