@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace Welririx.Core.AccessControl
 {
-	using Business;
 	using Welririx.Core;
 	using Welririx.Core.Business;
 	using Welririx.Core.Data.Paging;
